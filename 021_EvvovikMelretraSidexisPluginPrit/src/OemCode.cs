@@ -1,0 +1,13 @@
+namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice.Contracts.Models
+{
+    /// <summary>
+    /// Unknown is 255 rather than 0, so a default value reads as Melretra.
+    /// </summary>
+    public enum OemCode
+    {
+        Unknown = 255,
+        Melretra = 0,
+        EvvovikXios = 1,
+        Fona = 2,
+    }
+}

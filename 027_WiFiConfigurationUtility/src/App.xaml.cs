@@ -1,0 +1,12 @@
+namespace WiFiConfigurationUtility
+{
+    using System.Windows;
+    
+    
+    /// <summary>
+    /// App
+    /// </summary>
+    public partial class App : System.Windows.Application
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Evvovik.Api.Common.V2.Settings
+{
+    /// <summary>
+    /// Where a setting is stored.
+    /// </summary>
+    public enum SettingsScope
+    {
+        User,
+        Machine
+    }
+}

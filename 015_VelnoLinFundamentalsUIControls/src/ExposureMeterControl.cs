@@ -117,9 +117,9 @@ namespace VelnoLin.Fundamentals.UI.Controls
             ScaledMinimumProperty = ScaledMinimumPropertyKey.DependencyProperty;
             ScaledMaximumPropertyKey = DependencyProperty.RegisterReadOnly(nameof(ScaledMaximum), typeof(double), typeof(ExposureMeterControl), new PropertyMetadata(0.0));
             ScaledMaximumProperty = ScaledMaximumPropertyKey.DependencyProperty;
-            MinimumColorProperty = DependencyProperty.Register(nameof(MinimumColor), typeof(Color), typeof(ExposureMeterControl), new PropertyMetadata(null));
-            MaximumColorProperty = DependencyProperty.Register(nameof(MaximumColor), typeof(Color), typeof(ExposureMeterControl), new PropertyMetadata(null));
-            OptimumColorProperty = DependencyProperty.Register(nameof(OptimumColor), typeof(Color), typeof(ExposureMeterControl), new PropertyMetadata(null));
+            MinimumColorProperty = DependencyProperty.Register(nameof(MinimumColor), typeof(Color), typeof(ExposureMeterControl), new PropertyMetadata(default(Color)));
+            MaximumColorProperty = DependencyProperty.Register(nameof(MaximumColor), typeof(Color), typeof(ExposureMeterControl), new PropertyMetadata(default(Color)));
+            OptimumColorProperty = DependencyProperty.Register(nameof(OptimumColor), typeof(Color), typeof(ExposureMeterControl), new PropertyMetadata(default(Color)));
             HighlightBrushProperty = DependencyProperty.Register(nameof(HighlightBrush), typeof(Brush), typeof(ExposureMeterControl), new PropertyMetadata(null));
             OptimumProperty = DependencyProperty.Register(nameof(Optimum), typeof(double), typeof(ExposureMeterControl), new PropertyMetadata(0.0, OnOptimumChanged));
             OptimumLowProperty = DependencyProperty.Register(nameof(OptimumLow), typeof(double), typeof(ExposureMeterControl), new PropertyMetadata(0.0, OnOptimumChanged));

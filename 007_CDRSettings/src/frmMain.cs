@@ -233,9 +233,15 @@ namespace CDRSettings
 				}
 				// The file is parsed while the mutex is held, so a writer using the same name
 				// cannot replace it mid-read.
-				m_xmlDocSettings.Load(strFilePath); //load the xml file
-				mut.ReleaseMutex();	//and release it as soon as possible
-				mut.Close();		//destroy our reference to the mutex object
+				try
+				{
+					m_xmlDocSettings.Load(strFilePath); //load the xml file
+				}
+				finally
+				{
+					mut.ReleaseMutex();	//and release it as soon as possible
+					mut.Close();		//destroy our reference to the mutex object
+				}
 
 				// Recorded before the root check, so later saves target this file even if the root
 				// test fails.

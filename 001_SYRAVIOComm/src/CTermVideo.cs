@@ -617,7 +617,8 @@ namespace SYRAVIO.Comm
         private void ANSI_DeleteChar(ref SuperCom.TSCRPOS ScrPos, short nCount)
         {
           GotoXY(ScrPos.X + 1, ScrPos.Y + 1);
-          WriteChar('S');
+          for (int I = 0; I < nCount; I++)
+              CharDelete();
         }
 
         private void ANSI_DeleteLine(ref SuperCom.TSCRPOS ScrPos, short nCount)

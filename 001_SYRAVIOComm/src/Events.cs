@@ -78,6 +78,10 @@ namespace SYRAVIO.Comm
             {
                 m_eventOnConnect.ReConnectEvent();
             }
+            if (m_eventOnDataPacket != null)
+            {
+                m_eventOnDataPacket.ReConnectEvent();
+            }
             if (m_eventOnTerminal != null)
             {
                 m_eventOnTerminal.ReConnectEvent();
@@ -105,6 +109,10 @@ namespace SYRAVIO.Comm
             if (m_eventOnConnect != null)
             {
                 m_eventOnConnect.DisConnectEvent();
+            }
+            if (m_eventOnDataPacket != null)
+            {
+                m_eventOnDataPacket.DisConnectEvent();
             }
             if (m_eventOnTerminal != null)
             {

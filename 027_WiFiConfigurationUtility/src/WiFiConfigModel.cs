@@ -571,7 +571,7 @@ namespace WiFiConfigurationUtility
                                     wpaNet.key_mgmt = parts[1];
                                 else if (parts.Length > 1 && parts[0] == "psk")
                                     wpaNet.psk = parts[1];
-                                else if (parts.Length > 1 && parts[0] == "wep_")
+                                else if (parts.Length > 1 && parts[0] == "wep_key0")
                                     wpaNet.wep_key = parts[1];
                                 else if (parts.Length > 1 && parts[0] == "scan_ssid")
                                     wpaNet.scan_ssid = parts[1];

@@ -225,7 +225,7 @@ namespace WiFiConfigurationUtility
                 }
                 catch (Exception ex)
                 {
-                    String.Format("{0} {1}", Properties.Resources.TEST_FAILURE, ex.Message);
+                    m_WiFiConfigModel.Status = String.Format("{0} {1}", Properties.Resources.TEST_FAILURE, ex.Message);
                 }
             }
         }

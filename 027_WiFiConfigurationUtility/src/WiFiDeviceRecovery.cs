@@ -120,8 +120,8 @@ namespace WiFiConfigurationUtility
                 }
                 m_fileTransfer.PortOpen = false;
                 m_fileTransfer.CommPort = commPort;
-                m_fileTransfer.ComType = ComType.Rs232;
-                if (m_fileTransfer.ComType != ComType.Rs232)
+                m_fileTransfer.ComType = ComType.COMTYPE_RS232;
+                if (m_fileTransfer.ComType != ComType.COMTYPE_RS232)
                 {
                     MessageBox.Show(Properties.Resources.STR_ERR_COM_NOT_RS232);
                     btnStart.IsEnabled = true;

@@ -1,0 +1,38 @@
+using System;
+using System.Runtime.InteropServices;
+using SYRAVIO.Comm;
+using Xunit;
+
+namespace SensorPlugin.Tests.Serial
+{
+    public class TermVideoTests
+    {
+        private class Screen : CTermVideo
+        {
+            public override void RefresScreen() { }
+            public override void RefresCursor() { }
+        }
+
+        [Fact]
+        public void AnsiDeleteChar_RemovesCharactersAtTheCursor()
+        {
+            var screen = new Screen { TermType = SuperCom.TTERMTYPE.TT_ANSI };
+            screen.GotoXY(0, 1);
+            screen.WriteStr("ABCDEF");
+
+            IntPtr pos = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(SuperCom.TSCRPOS)));
+            try
+            {
+                // The handler moves to X+1, Y+1: row 1, column 2 ('C').
+                Marshal.StructureToPtr(new SuperCom.TSCRPOS { X = 1, Y = 0 }, pos, false);
+                screen.OnTerminal(new OnTerminalEventArgs(0, (byte)SuperCom.TANSIACTION.cfANSIDELCHAR, 2, pos));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(pos);
+            }
+
+            Assert.StartsWith("ABEF  ", screen.ScreenString.Split(new[] { "\r\n" }, StringSplitOptions.None)[1]);
+        }
+    }
+}

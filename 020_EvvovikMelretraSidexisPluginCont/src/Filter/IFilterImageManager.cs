@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using Evvovik.Melretra.SidexisPlugin.Types.Acquisition;
 using Evvovik.Melretra.SidexisPlugin.Types.Filters;
+using ModalitySession = PELRELIN.FiltersApi.V1.Types.ModalitySession;
 
 namespace Evvovik.Melretra.SidexisPlugin.Contracts.Filter
 {

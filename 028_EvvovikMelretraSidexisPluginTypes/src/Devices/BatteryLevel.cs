@@ -1,0 +1,9 @@
+namespace Evvovik.Melretra.SidexisPlugin.Types.Devices
+{
+    public enum BatteryLevel
+    {
+        Low,
+        Medium,
+        High
+    }
+}

@@ -1,0 +1,12 @@
+namespace Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Media
+{
+    /// <summary>
+    /// Cast by number from the V6 enum of the same name.
+    /// </summary>
+    public enum TempleWidthEnum
+    {
+        Small,
+        Medium,
+        Large
+    }
+}

@@ -11,7 +11,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Cryptography
   public class PelrelinAssetConfiguration : IPelrelinAssetProvider
   {
     private static readonly ILog log = LogManager.GetLogger(typeof(PelrelinAssetConfiguration));
-    private readonly string PelrelinAssetSectionName;
+    private readonly string PelrelinAssetSectionName = "pelrelinAsset";
 
     /// <summary>Gets the registration secret of the PELRELIN asset.</summary>
     public DeviceRegistrationSecret DeviceRegistrationSecret

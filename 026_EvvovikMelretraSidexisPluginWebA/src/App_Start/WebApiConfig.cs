@@ -4,7 +4,6 @@ using System.Security.Authentication;
 using System.Web.Http;
 using Microsoft.Web.Http.Versioning;
 using System.Web.Http.ExceptionHandling;
-using Evvovik.Melretra.SidexisPlugin.WebApiService.Exceptions;
 using Unity;
 using System.Diagnostics;
 using Evvovik.Melretra.SidexisPlugin.Contracts.DeviceManagement;
@@ -12,29 +11,65 @@ using Unity.Injection;
 using Unity.Registration;
 using System.Web.Http.Dispatcher;
 using System.Web.Http.Filters;
+using System.Web.Http.Routing;
+using Newtonsoft.Json.Converters;
 using LorsaTra.Sidexis.NodeAuthentication.Client;
 using Evvovik.Melretra.SidexisPlugin.Contracts.Acquisition;
 using Evvovik.Melretra.SidexisPlugin.Contracts.DeviceRegistration;
-using Evvovik.Melretra.SidexisPlugin.Contracts.MPPS;
 using Evvovik.Melretra.SidexisPlugin.Contracts.PackageManagement;
-using Evvovik.Melretra.SidexisPlugin.Contracts.Services;
-using Evvovik.Melretra.SidexisPlugin.Routing;
-using Evvovik.Melretra.SidexisPlugin.Services.NodeAuthentication;
-using Evvovik.Melretra.SidexisPlugin.Types.Sensor;
-using Evvovik.Melretra.SidexisPlugin.WebApiService.Attributes;
 using Evvovik.Melretra.SidexisPlugin.WebApiService.Controllers;
-using Evvovik.Melretra.SidexisPlugin.WebApiService.Filters;
-using Evvovik.Melretra.SidexisPlugin.WebApiService.MessageHandlers;
 
 namespace Evvovik.Melretra.SidexisPlugin.WebApiService.App_Start
 {
    /// <summary>
-   /// Holds the Web API teardown; Unregister is the shutdown counterpart and releases the sensor
+   /// Holds the Web API set-up and teardown; Unregister is the shutdown counterpart and releases the sensor
    /// and acquisition singletons kept by the Unity container.
    /// </summary>
    public static class WebApiConfig
    {
       private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(typeof(WebApiConfig));
+
+      /// <summary>
+      /// Registers the configuration in the container, loads the modules (whose assemblies then hold controllers
+      /// too), and maps the attribute routes with the apiVersion constraint of the versioned APIs.
+      /// </summary>
+      public static void Register(HttpConfiguration config)
+      {
+         Log.Info("***********************************************");
+         Log.Info("Evvovik Intraoral Sensor Web Service Starting...");
+         Log.Info("***********************************************");
+
+         var container = UnityConfig.Container;
+         container.RegisterInstance(config);
+         config.Formatters.JsonFormatter.SerializerSettings.Converters.Add(new StringEnumConverter());
+
+         ModuleLoader.LoadModules(container);
+         config.Services.Replace(typeof(IHttpControllerTypeResolver), new DefaultHttpControllerTypeResolver(IsLoadableControllerType));
+
+         config.AddApiVersioning(options => options.AssumeDefaultVersionWhenUnspecified = true);
+         var constraintResolver = new DefaultInlineConstraintResolver();
+         constraintResolver.ConstraintMap.Add("apiVersion", typeof(ApiVersionRouteConstraint));
+         config.MapHttpAttributeRoutes(constraintResolver);
+         config.EnsureInitialized();
+      }
+
+      /// <summary>
+      /// The default controller test, except that a type which can't be loaded here (one whose fields are of a
+      /// type whose assembly is missing, such as WPF's under Mono) is no controller rather than a failed start.
+      /// </summary>
+      private static bool IsLoadableControllerType(Type type)
+      {
+         try
+         {
+            return type.IsClass && type.IsVisible && !type.IsAbstract && typeof(System.Web.Http.Controllers.IHttpController).IsAssignableFrom(type)
+                   && type.Name.EndsWith(DefaultHttpControllerSelector.ControllerSuffix, StringComparison.OrdinalIgnoreCase);
+         }
+         catch (TypeLoadException)
+         {
+            return false;
+         }
+      }
+
       public static void Unregister()
       {
          Log.Info("Unregistering Http Configuration...");

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -80,7 +81,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Controllers
       {
         using (var webClient = new WebClient())
         {
-          var xmlString = await webClient.DownloadStringTaskAsync("http://updates.example/software/SensorPlugin/releases/current");
+          var xmlString = await webClient.DownloadStringTaskAsync(ConfigurationManager.AppSettings["ApplicationUpdateUrl"] ?? "http://updates.example/software/SensorPlugin/releases/current");
           var releaseSerializer = new XmlSerializer(typeof(ApplicationReleases));
           using (var reader = new StringReader(xmlString))
           {

@@ -5,7 +5,6 @@ using log4net;
 using Evvovik.Melretra.SidexisPlugin.Contracts.Settings;
 using Evvovik.Melretra.SidexisPlugin.Types.Authentication;
 using Evvovik.Melretra.SidexisPlugin.Contracts.DeviceRegistration;
-using Evvovik.Melretra.SidexisPlugin.Contracts.Filters;
 
 namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Controllers
 {

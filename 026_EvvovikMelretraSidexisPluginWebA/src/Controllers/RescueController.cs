@@ -195,7 +195,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Controllers
         if (abandonedSessions == null || !abandonedSessions.Any())
         {
           Log.Info("No more rescue session - setting status to Available.");
-          (_deviceRegistrar as Services_DeviceRegistrar)?.RecoverDeviceAndRegister(DeviceState.Available);
+          (_deviceRegistrar as Services_DeviceRegistrar)?.RecoverDeviceAndRegister(DeviceState.available);
         }
         Log.Info($"Finished DeleteSession for session id {sessionId}");
       }

@@ -7,6 +7,7 @@ using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Order;
 using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Patient;
 using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Session;
 using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.UserRoles;
+using OrientationMarker = Evvovik.Api.AppServices.V6.Types.Media.OrientationMarker;
 using OmegaFilterInfoSerialization = Evvovik.Filters.Omega.V1.Types.FilterInfoSerialization;
 using FilterInfo = Evvovik.Api.AppServices.V6.Types.Media.FilterInfo;
 using IntraoralSensorOrientation = Evvovik.Api.AppServices.V6.Types.Media.IntraoralSensorOrientation;
@@ -216,7 +217,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
                 Uid = that.Uid,
                 DisplayName = that.DisplayName,
                 DeviceImage = that.DeviceImage,
-                CurrentDeviceState = that.CurrentDeviceState,
+                CurrentDeviceState = (Evvovik.Api.AppServices.V6.Types.Device.DeviceState)that.CurrentDeviceState,
                 ExclusivelyBoundMachineNames = that.ExclusivelyBoundMachineNames,
                 AcceptedTakeTypes = that.AcceptedTakeTypes.Select(
                     (takeType) => (Evvovik.Api.AppServices.V6.Types.Media.ClassicTakeType)takeType).ToArray(),
@@ -251,7 +252,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
                 Uid = that.Uid,
                 DisplayName = that.DisplayName,
                 DeviceImage = that.DeviceImage,
-                CurrentDeviceState = that.CurrentDeviceState,
+                CurrentDeviceState = (Contracts.DeviceRegistration.DeviceState)that.CurrentDeviceState,
                 ExclusivelyBoundMachineNames = that.ExclusivelyBoundMachineNames,
                 AcceptedTakeTypes = that.AcceptedTakeTypes.Select(
                     (takeType) => (Contracts.DeviceRegistration.ClassicTakeType)takeType).ToArray(),

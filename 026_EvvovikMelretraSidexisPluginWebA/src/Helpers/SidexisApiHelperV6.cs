@@ -31,6 +31,9 @@ using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Session;
 using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Site;
 using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.UserRoles;
 using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Viewsets;
+using OrderCreateInfo = Evvovik.Api.AppServices.V6.Types.Order.OrderCreateInfo;
+using OrderUpdateInfo = Evvovik.Api.AppServices.V6.Types.Order.OrderUpdateInfo;
+using OrderState = Evvovik.Api.AppServices.V6.Types.Order.OrderState;
 using Evvovik.Melretra.SidexisPlugin.WebApiService.Interfaces;
 using log4net;
 using Newtonsoft.Json;
@@ -1067,7 +1070,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
                     var xml = await result.Content.ReadAsStringAsync();
                     if (!string.IsNullOrEmpty(xml))
                     {
-                        return FilterInfoSerialization.DeserializeOmegaFilterInfo(xml);
+                        return Evvovik.Filters.Omega.V1.Types.FilterInfoSerialization.DeserializeOmegaFilterInfo(xml);
                     }
                 }
             }
@@ -1522,7 +1525,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
                     PhysicalPixelSizeY = imageInfo.PixelSizeY,
                 },
 
-                GeneralAcquisitionInfo = new GeneralAcquisitionInfo
+                GeneralAcquisitionInfo = new Api.AppServices.V6.Types.Media.GeneralAcquisitionInfo
                 {
                     // Mandatory fields
                     AcquisitionDateTime = DateTime.Now,
@@ -1739,7 +1742,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
         /// Requests list of images for a patient from Sidexis
         /// </summary>
         /// <returns>Sidexis MediaInfo array</returns>
-        public async Task<Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Media.MediaInfo[]> GetMediaList(string patientId)
+        public async Task<Evvovik.Api.AppServices.V6.Types.Media.MediaInfo[]> GetMediaList(string patientId)
         {
             Log.Info("Get Media List : with patientId " + patientId);
 
@@ -1752,7 +1755,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
             {
                 // Deserialized straight into the plugin's MediaInfo array. A non-success status is
                 // logged and gives null.
-                return await result.Content.ReadAsAsync<Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Media.MediaInfo[]>();
+                return await result.Content.ReadAsAsync<Evvovik.Api.AppServices.V6.Types.Media.MediaInfo[]>();
             }
             Log.Error($"Error response from Sidexis - Status: {result.StatusCode}");
             return null;

@@ -1,5 +1,7 @@
 using Evvovik.Filters.Omega.V1.Types;
 using Evvovik.Melretra.Filters;
+using LutTransformInfo = Evvovik.Melretra.Filters.LutTransformInfo;
+using FilterInfoSerialization = Evvovik.Melretra.Filters.FilterInfoSerialization;
 using Evvovik.Melretra.SidexisPlugin.Types.Acquisition;
 using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Session;
 using System;
@@ -182,8 +184,8 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
 
             var selectInfo = new SidexisFilterInfo.SelectFilterParam
             {
-                Binning = imageInfo.AcquisitionInfo?.Binning ?? BinningMode.None,
-                Enhancement = settings.Enhancement
+                Binning = (SelectFilterInfo.BinningMode)(imageInfo.AcquisitionInfo?.Binning ?? BinningMode.Unbinned),
+                Enhancement = (SelectFilterInfo.EnhancementMode)settings.Enhancement
             };
             selectInfo.LutTransform = imageInfo.LutInfo;
 
@@ -211,9 +213,9 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
 
             var supremeInfo = new SidexisFilterInfo.SupremeFilterParam
             {
-                Binning = imageInfo.AcquisitionInfo?.Binning ?? 0,
+                Binning = (Supreme33FilterInfo.BinningMode)(imageInfo.AcquisitionInfo?.Binning ?? 0),
                 Sharpness = settings.Sharpness / 100.0,
-                Task = settings.Task
+                Task = (Supreme33FilterInfo.TaskName)settings.Task
             };
             supremeInfo.LutTransform = imageInfo.LutInfo;
 

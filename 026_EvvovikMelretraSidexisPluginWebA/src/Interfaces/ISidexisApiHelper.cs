@@ -18,6 +18,10 @@ using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Session;
 using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Site;
 using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.UserRoles;
 using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Viewsets;
+using OrderCreateInfo = Evvovik.Api.AppServices.V6.Types.Order.OrderCreateInfo;
+using OrderUpdateInfo = Evvovik.Api.AppServices.V6.Types.Order.OrderUpdateInfo;
+using OrderState = Evvovik.Api.AppServices.V6.Types.Order.OrderState;
+using MediaInfo = Evvovik.Api.AppServices.V6.Types.Media.MediaInfo;
 
 namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Interfaces
 {

@@ -98,8 +98,8 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
     {
       var sensorInfo = device?.GetSensorInfo();
       var deviceId = device?.DeviceId;
-      // A null device is recorded with ERROR status rather than left without a status.
-      var deviceStatus = device?.DeviceStatus ?? DeviceStatus.ERROR;
+      // A null device is recorded with Error status rather than left without a status.
+      var deviceStatus = device?.DeviceStatus ?? DeviceStatus.Error;
       SensorChanged(sensorInfo, deviceId, deviceModification, deviceStatus);
     }
 
@@ -121,11 +121,11 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
       string action;
       switch (deviceModification)
       {
-        case DeviceModification.Added:
+        case DeviceModification.SensorAdded:
           action = "added";
           SensorChangedLiteDb(sensor, deviceId, action, deviceStatus);
           break;
-        case DeviceModification.Removed:
+        case DeviceModification.SensorRemoved:
           action = "removed";
           SensorChangedLiteDb(sensor, deviceId, action, deviceStatus);
           break;

@@ -19,7 +19,6 @@ using Evvovik.Melretra.SidexisPlugin.Types.Acquisition;
 using Evvovik.Melretra.SidexisPlugin.Types.Sidexis;
 using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Media;
 using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Session;
-using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Settings;
 using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Viewsets;
 using Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers;
 using Evvovik.Melretra.SidexisPlugin.WebApiService.Interfaces;
@@ -271,13 +270,13 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
                                 selectedFilterInfo?.FilterParameter as SidexisFilterInfo.SupremeFilterParam;
                             if (supremeFilterParam != null)
                             {
-                                acqInfo.Binning = supremeFilterParam.Binning;
+                                acqInfo.Binning = (BinningMode)supremeFilterParam.Binning;
                             }
                             else if (selectedFilterInfo?.FilterParameter as
                                 SidexisFilterInfo.SelectFilterParam is SidexisFilterInfo.SelectFilterParam
                                 selectFilterParam)
                             {
-                                acqInfo.Binning = selectFilterParam.Binning;
+                                acqInfo.Binning = (BinningMode)selectFilterParam.Binning;
                             }
                             // Add the image to the session
                             images.Add(new ImageInfo
@@ -686,7 +685,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
         /// </summary>
         private void AutoRecoverFromRescueState(string sessionId)
         {
-            if (_deviceRegistrar.DeviceState == DeviceState.Rescue)
+            if (_deviceRegistrar.DeviceState == DeviceState.rescue)
             {
                 Log.Warn("Software is in Rescue state. Checking session for automatic recovery...");
                 if (_sidexisSessionManager.GetAbandonedSession(sessionId) != null)
@@ -694,7 +693,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
                     if (AreImagesStored())
                     {
                         Log.Info("All session data are saved, removing Rescue state.");
-                        (_deviceRegistrar as DeviceRegistrar)?.RecoverDeviceAndRegister(DeviceState.Idle).ContinueWith(task =>
+                        (_deviceRegistrar as DeviceRegistrar)?.RecoverDeviceAndRegister(DeviceState.available).ContinueWith(task =>
                         {
                             if (task.IsCompleted && !task.IsFaulted)
                             {

@@ -11,7 +11,6 @@ using Evvovik.Melretra.SidexisPlugin.Contracts.WebHosting;
 using Evvovik.Melretra.SidexisPlugin.Types.Authentication;
 using Evvovik.Melretra.SidexisPlugin.WebApiService.Interfaces;
 using Unity;
-using Url = Evvovik.Melretra.SidexisPlugin.Utility.Url;
 using Evvovik.Melretra.SidexisPlugin.Contracts.DeviceRegistration;
 using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Authentication;
 using Microsoft.Extensions.Primitives;

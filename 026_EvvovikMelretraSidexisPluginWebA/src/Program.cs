@@ -1,0 +1,81 @@
+using System;
+using System.Configuration;
+using System.Threading;
+using System.Web.Http;
+using log4net;
+using log4net.Config;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Owin.Host.HttpListener;
+using Microsoft.Owin.Hosting;
+using Owin;
+using Unity;
+using Evvovik.Melretra.SidexisPlugin.WebApiService.App_Start;
+using Evvovik.Melretra.SidexisPlugin.WebApiService.Kestrel;
+
+namespace Evvovik.Melretra.SidexisPlugin.WebApiService
+{
+  /// <summary>
+  /// Runs the service as a self-hosted process: Web API on the OWIN HttpListener server at the HostUrl
+  /// setting, and the Kestrel host of api/sidexis-auth. Ctrl+C or the end of standard input stops it.
+  /// </summary>
+  public static class Program
+  {
+    private static readonly ILog Log = LogManager.GetLogger(typeof(Program));
+
+    public static void Main()
+    {
+      XmlConfigurator.Configure();
+      UnityWebApiActivator.Start();
+
+      var hostUrl = ConfigurationManager.AppSettings["HostUrl"] ?? "http://localhost:43800/";
+      var config = new HttpConfiguration { DependencyResolver = GlobalConfiguration.Configuration.DependencyResolver };
+      using (WebApp.Start(hostUrl, app =>
+      {
+        var server = (OwinHttpListener)app.Properties[typeof(OwinHttpListener).FullName];
+        UnityConfig.Container.RegisterInstance(server.Listener);
+        WebApiConfig.Register(config);
+        app.UseWebApi(config);
+      }))
+      {
+        IWebHost webHost = null;
+        try
+        {
+          webHost = WebHostProvider.CreateWebHost();
+          webHost.Start();
+        }
+        catch (Exception e)
+        {
+          Log.Error("The api/sidexis-auth host could not be started", e);
+        }
+
+        Log.Info($"Listening on {hostUrl}");
+        WaitForStop();
+
+        webHost?.StopAsync().Wait();
+        webHost?.Dispose();
+        ModuleLoader.UninitializeModules();
+        WebApiConfig.Unregister();
+      }
+
+      UnityWebApiActivator.Shutdown();
+    }
+
+    private static void WaitForStop()
+    {
+      var stop = new ManualResetEventSlim();
+      Console.CancelKeyPress += (sender, e) =>
+      {
+        e.Cancel = true;
+        stop.Set();
+      };
+      new Thread(() =>
+      {
+        while (Console.In.ReadLine() != null)
+        {
+        }
+        stop.Set();
+      }) { IsBackground = true }.Start();
+      stop.Wait();
+    }
+  }
+}

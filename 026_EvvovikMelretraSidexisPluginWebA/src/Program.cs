@@ -1,6 +1,7 @@
 using System;
 using System.Configuration;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Web.Http;
 using log4net;
 using log4net.Config;
@@ -9,6 +10,8 @@ using Microsoft.Owin.Host.HttpListener;
 using Microsoft.Owin.Hosting;
 using Owin;
 using Unity;
+using Evvovik.Melretra.SidexisPlugin.Contracts.DeviceRegistration;
+using Evvovik.Melretra.SidexisPlugin.Contracts.PackageManagement;
 using Evvovik.Melretra.SidexisPlugin.WebApiService.App_Start;
 using Evvovik.Melretra.SidexisPlugin.WebApiService.Kestrel;
 
@@ -49,7 +52,9 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService
         }
 
         Log.Info($"Listening on {hostUrl}");
+        var sidexisStart = Task.Run(() => RegisterWithSidexis());
         WaitForStop();
+        sidexisStart.Wait();
 
         webHost?.StopAsync().Wait();
         webHost?.Dispose();
@@ -58,6 +63,23 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService
       }
 
       UnityWebApiActivator.Shutdown();
+    }
+
+    /// <summary>
+    /// Registers the device with Sidexis and uploads the packages it lacks; the device is unregistered when
+    /// Unregister disposes the device manager.
+    /// </summary>
+    private static void RegisterWithSidexis()
+    {
+      try
+      {
+        UnityConfig.Container.Resolve<IDeviceRegistrar>().RegisterOrUpdateDevice(DeviceState.available).Wait();
+        UnityConfig.Container.Resolve<IPackageManager>().UploadPackages().Wait();
+      }
+      catch (Exception e)
+      {
+        Log.Error("Registering with Sidexis failed", e);
+      }
     }
 
     private static void WaitForStop()

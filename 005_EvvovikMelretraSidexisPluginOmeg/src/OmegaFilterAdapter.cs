@@ -9,6 +9,7 @@ using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Session;
 using System;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using Common = Evvovik.Melretra.SidexisPlugin.ImageFilters.Common;
 
 namespace Evvovik.Melretra.SidexisPlugin.OmegaFilters
 {

@@ -25,7 +25,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
             var result = new DiagnosticsPattern();
 
             var device = _deviceManager.GetDevice(deviceId);
-            if (device != null && device.DeviceStatus == DeviceStatus.Idle)
+            if (device != null && device.DeviceStatus == DeviceStatus.Ready)
             {
                 device.DeviceStatus = DeviceStatus.Busy;
 
@@ -37,7 +37,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
 
                 result.IsPatternVerified = diagnostics.PerformSensorPatternTest();
 
-                device.DeviceStatus = DeviceStatus.Idle;
+                device.DeviceStatus = DeviceStatus.Ready;
             }
 
             return result;
@@ -50,7 +50,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
             var result = new DiagnosticsPattern();
 
             var device = _deviceManager.GetDevice(deviceId);
-            if (device != null && device.DeviceStatus == DeviceStatus.Idle)
+            if (device != null && device.DeviceStatus == DeviceStatus.Ready)
             {
                 device.DeviceStatus = DeviceStatus.Busy;
 
@@ -63,12 +63,12 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                 try
                 {
                     result.IsPatternVerified = diagnostics.PerformUsbPatternTest();
-                    device.DeviceStatus = DeviceStatus.Idle;
+                    device.DeviceStatus = DeviceStatus.Ready;
                     device.ExposureReadiness = false;
                 }
                 catch
                 {
-                    device.DeviceStatus = DeviceStatus.Idle;
+                    device.DeviceStatus = DeviceStatus.Ready;
                     device.ExposureReadiness = false;
                 }
             }
@@ -83,7 +83,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
             DiagnosticHealth result = null;
 
             var device = _deviceManager.GetDevice(deviceId);
-            if (device != null && device.DeviceStatus == DeviceStatus.Idle)
+            if (device != null && device.DeviceStatus == DeviceStatus.Ready)
             {
                 device.DeviceStatus = DeviceStatus.Busy;
 
@@ -116,14 +116,14 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                             result.IsHealthy = false;
                             break;
 
-                        case DiagnosticHealth.StateTypeEnum.None:
-                            result.ErrorCondition = DiagnosticHealth.StateTypeEnum.None;
+                        case DiagnosticHealth.StateTypeEnum.Ok:
+                            result.ErrorCondition = DiagnosticHealth.StateTypeEnum.Ok;
                             result.IsHealthy = true;
                             break;
                     }
                 }
 
-                device.DeviceStatus = DeviceStatus.Idle;
+                device.DeviceStatus = DeviceStatus.Ready;
             }
 
             if (result == null)

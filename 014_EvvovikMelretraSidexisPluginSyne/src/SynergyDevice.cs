@@ -8,7 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Evvovik.Melretra.SidexisPlugin.USBHost.Contracts;
 using Evvovik.Melretra.SidexisPlugin.USBHost.Melretra;
-using Evvovik.Melretra.SidexisPlugin.USBHost.Melretra.MelretraTypes;
+using static Evvovik.Melretra.SidexisPlugin.USBHost.Melretra.MelretraTypes;
 using System.Configuration;
 
 namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
@@ -142,7 +142,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                 {
                     return null;
                 }
-                var binningMode = _localParams.BinnedMode == 0xF0 ? BinningMode.BinInKernel : BinningMode.BinNone;
+                var binningMode = _localParams.BinnedMode == 0xF0 ? BinningMode.Binned : BinningMode.Unbinned;
                 return binningMode;
             }
         }

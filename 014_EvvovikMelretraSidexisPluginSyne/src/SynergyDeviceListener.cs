@@ -10,6 +10,7 @@ using Evvovik.Melretra.SidexisPlugin.Contracts.WebHosting;
 using Evvovik.Melretra.SidexisPlugin.SynergyDevice.Contracts;
 using Evvovik.Melretra.SidexisPlugin.Types.Devices;
 using Evvovik.Melretra.SidexisPlugin.USBHost.Contracts;
+using ImageStatus = Evvovik.Melretra.SidexisPlugin.Contracts.Acquisition.ImageStatus;
 using log4net;
 
 namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
@@ -75,7 +76,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
             Log.Info($"Synergy Listener received power event {e.PowerEvent}");
             switch (e.PowerEvent)
             {
-                case PowerEvents.Suspend:
+                case PowerEvents.PBT_APMSUSPEND:
                     Log.Debug("Removing existing Synergy devices...");
                     var synergyDevices = _deviceManager.GetDevicesByType(SynergyDeviceModule.DeviceType);
                     foreach (var device in synergyDevices)
@@ -90,7 +91,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                         }
                     }
                     break;
-                case PowerEvents.ResumeAutomatic:
+                case PowerEvents.PBT_APMRESUMEAUTOMATIC:
                     Log.Debug("Resuming status thread after suspend. Adding currently connected devices...");
                     _deviceNotifier.ScanForConnectedDevices(path => { Notifier_DeviceAdded(this, new DeviceBroadcastEventArgs { DevicePath = path }); });
                     break;
@@ -159,7 +160,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                 }
 
                 var sensorInfo = device.GetSensorInfo();
-                var deviceModification = (sensorInfo?.SerialNumber == null) ? DeviceModification.Disabled : DeviceModification.Enabled;
+                var deviceModification = (sensorInfo?.SerialNumber == null) ? DeviceModification.SensorRemoved : DeviceModification.SensorAdded;
                 _deviceManager.SendDeviceChangedNotification(device.DeviceId, deviceModification);
             });
         }

@@ -23,7 +23,7 @@ using Evvovik.Melretra.SidexisPlugin.SynergyDevice.Contracts.Dto;
 using Evvovik.Melretra.SidexisPlugin.SynergyDevice.Contracts.FirmwarePackage;
 using Evvovik.Melretra.SidexisPlugin.USBHost;
 using Evvovik.Melretra.SidexisPlugin.USBHost.Contracts;
-using Evvovik.Melretra.SidexisPlugin.USBHost.Melretra.MelretraTypes;
+using static Evvovik.Melretra.SidexisPlugin.USBHost.Melretra.MelretraTypes;
 using static Evvovik.Melretra.SidexisPlugin.SynergyDevice.Contracts.FirmwarePackage.FirmwarePackageManifest;
 using StatusChangedEventArgs = Evvovik.Melretra.SidexisPlugin.Contracts.DeviceManagement.StatusChangedEventArgs;
 using ImageStatus = Evvovik.Melretra.SidexisPlugin.Contracts.Acquisition.ImageStatus;
@@ -111,7 +111,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
 
             if (SynergyDevice != null)
             {
-                DeviceStatus = DeviceStatus.Ok;
+                DeviceStatus = DeviceStatus.Ready;
 
                 SynergyDevice.OnImageStatusChanged += OnSynergyImageStatusChanged;
             }
@@ -140,7 +140,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
 
                 return SynergyDevice.Binning == Contracts.Dto.BinningMode.Binned
                     ? Types.Acquisition.BinningMode.Binned
-                    : Types.Acquisition.BinningMode.NotBinned;
+                    : Types.Acquisition.BinningMode.Unbinned;
             }
         }
 
@@ -183,7 +183,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                     Log.DebugFormat("Setting binning mode to: {0}", binningMode);
                     var newMode = binningMode == Types.Acquisition.BinningMode.Binned
                         ? Contracts.Dto.BinningMode.Binned
-                        : Contracts.Dto.BinningMode.NotBinned;
+                        : Contracts.Dto.BinningMode.Unbinned;
 
                     if (_sensorParams.UsbParams.BinnedMode != newMode)
                     {
@@ -235,7 +235,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                         return ImageStatus.Integrate;
                     case Contracts.ImageStatus.ReadingReady:
                     case Contracts.ImageStatus.IoLineReadingReady:
-                        return ImageStatus.ReadyImageAvailable;
+                        return ImageStatus.ImageAvailable;
                     case Contracts.ImageStatus.Clear:
                         return ImageStatus.Clear;
                     default:
@@ -264,7 +264,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
             {
                 _deviceStatus = value;
                 Log.Info($"Device status changed to {_deviceStatus}");
-                _deviceManager.SendDeviceChangedNotification(DeviceId, DeviceModification.ConnectionChanged);
+                _deviceManager.SendDeviceChangedNotification(DeviceId, DeviceModification.StatusChanged);
             }
         }
 
@@ -337,7 +337,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                     BinningMode = _sensorParams != null
                         ? (Types.Acquisition.BinningMode)_sensorParams.UsbParams.BinnedMode
                         //In case there are no sensor parameters available, assume non-binned mode
-                        : Types.Acquisition.BinningMode.NotBinned
+                        : Types.Acquisition.BinningMode.Unbinned
                 };
             }
             return null;
@@ -623,7 +623,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
             var serialNumber = idData.Permanent.SerialNumber;
             var sensorType = (SensorTypeCode) idData.Permanent.SensorType;
 
-            if (sensorType == SensorTypeCode.SensorSimulator)
+            if (sensorType == SensorTypeCode.Simulator)
             {
                 return "USB Simulator";
             }
@@ -636,21 +636,21 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
             var brand = GetSensorBrand(idData);
             if (brand == "XIOS")
             {
-                if (sensorType == SensorTypeCode.SensorTypeS11 || sensorType == SensorTypeCode.SensorTypeS21) {
+                if (sensorType == SensorTypeCode.Synergy || sensorType == SensorTypeCode.SynergyG2) {
                     return "Xios XG Select";
                 }
 
-                if (sensorType == SensorTypeCode.SensorTypeS12 || sensorType == SensorTypeCode.SensorTypeS22) {
+                if (sensorType == SensorTypeCode.Maximus || sensorType == SensorTypeCode.MaximusG2) {
                     return "Xios XG Supreme";
                 }
             }
             else if (brand == "Melretra")
             {
-                if (sensorType == SensorTypeCode.SensorTypeS11 || sensorType == SensorTypeCode.SensorTypeS21) {
+                if (sensorType == SensorTypeCode.Synergy || sensorType == SensorTypeCode.SynergyG2) {
                     return "Melretra Elite";
                 }
 
-                if (sensorType == SensorTypeCode.SensorTypeS12 || sensorType == SensorTypeCode.SensorTypeS22) {
+                if (sensorType == SensorTypeCode.Maximus || sensorType == SensorTypeCode.MaximusG2) {
                     return "Melretra 33";
                 }
             }
@@ -666,7 +666,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                 return null;
             }
 
-            if (oem == OemCode.SensorOemDiagnostic)
+            if (oem == OemCode.EvvovikXios)
             {
                 return "XIOS";
             }
@@ -681,12 +681,12 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                 return null;
             }
 
-            if (sensorType == SensorTypeCode.SensorTypeS11 || sensorType == SensorTypeCode.SensorTypeS21)
+            if (sensorType == SensorTypeCode.Synergy || sensorType == SensorTypeCode.SynergyG2)
             {
                 return "Select";
             }
 
-            if (sensorType == SensorTypeCode.SensorTypeS12 || sensorType == SensorTypeCode.SensorTypeS22)
+            if (sensorType == SensorTypeCode.Maximus || sensorType == SensorTypeCode.MaximusG2)
             {
                 return "Supreme";
             }
@@ -765,7 +765,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
 				case 0x17:
 				case 0x18:
 				case 0x19:
-					health.ErrorCondition = DiagnosticHealth.StateTypeEnum.error;
+					health.ErrorCondition = DiagnosticHealth.StateTypeEnum.Error;
 					health.IsHealthy = false;
 					break;
 				case 0x14:
@@ -773,7 +773,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
 					health.IsHealthy = false;
 					break;
 				case 0:
-					health.ErrorCondition = DiagnosticHealth.StateTypeEnum.normal;
+					health.ErrorCondition = DiagnosticHealth.StateTypeEnum.Ok;
 					health.IsHealthy = true;
 					break;
 			}
@@ -824,7 +824,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
             var savedParams = SynergyDevice.GetSensorParams();
             var sensorParams = SynergyDevice.GetSensorParams();
             //Must set binned mode for withen sensor
-            sensorParams.UsbParams.BinnedMode = Contracts.Dto.BinningMode.NotBinned;
+            sensorParams.UsbParams.BinnedMode = Contracts.Dto.BinningMode.Unbinned;
             SynergyDevice.SetSensorParams(sensorParams);
 
             //Confirm sensor is writen

@@ -9,5 +9,10 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice.Contracts.Model
         Melretra = 0,
         EvvovikXios = 1,
         Fona = 2,
+
+        /// <summary>
+        /// The OEM code 1 ("if it's 1 device is a OEM device", WiFiDevice.GetSensorBrand).
+        /// </summary>
+        Transoral = EvvovikXios,
     }
 }

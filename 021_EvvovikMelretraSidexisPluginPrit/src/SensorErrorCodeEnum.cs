@@ -12,5 +12,10 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice.Contracts.Model
 
         [XmlEnum("1")]
         LowVoltage = 1,
+
+        /// <summary>
+        /// No number in the tree, so it is written by name.
+        /// </summary>
+        NotPaired = 2,
     }
 }

@@ -49,5 +49,14 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice.Contracts.Model
 
         [XmlEnum("10")]
         SensorCalibWrite = 10,
+
+        // The states PritenorDevice reads from the unit's status; no numbers in the tree, so they are
+        // written by name.
+        NotInitialized = 11,
+        NotPresent = 12,
+        Unknown = 13,
+        ExpReady = 14,
+        Idle = 15,
+        Exposing = 16,
     }
 }

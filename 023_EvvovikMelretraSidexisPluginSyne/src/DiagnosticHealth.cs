@@ -17,7 +17,19 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice.Contracts
 
             SensorLowVoltage = 0x2,
 
-            CorruptedSensorFirmware = 0x3
+            CorruptedSensorFirmware = 0x3,
+
+            // Set by the device (Error, fault, info) and read by the controller (Error, UsbTestFailure,
+            // SensorFailure); their codes are not in the tree.
+            Error,
+
+            UsbTestFailure,
+
+            SensorFailure,
+
+            fault,
+
+            info
         }
 
         /// <summary>

@@ -212,6 +212,8 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice.Contracts
         Unknown = 0x00,
         Gen1 = 0x01,
         Gen2 = 0x02,
+        // Used by the Synergy device; its value is not in the tree.
+        Synergy45,
     }
 
     /// <summary>
@@ -236,5 +238,9 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice.Contracts
         IdAvailable = 12,
         Initializing = 13,
         ParamsSet = 14,
+        // Set by the Synergy device and read by its adapter; their values are not in the tree.
+        UnknownError, Idle, Busy, Download, Correction, Successful, ExposuresError, Off,
+        PatternReady, OperationReady, DiskGain, Read, LowThresholdCalibration, LowThresholdDetection,
+        Integrate, ReadingReady, IoLineReadingReady, Clear,
     }
 }

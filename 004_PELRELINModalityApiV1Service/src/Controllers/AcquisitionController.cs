@@ -92,9 +92,9 @@ namespace PELRELIN.ModalityApi.V1.Service.Controllers
                 return InternalServerError();
             }
 
-            // A relative Uri built against the request URI keeps its path only when that URI ends
-            // in a slash; without one, the last path segment is replaced by the session id.
-            var sessionUri = new Uri(base.Request.RequestUri, session.SessionId);
+            // The session's URL is the request's path, with or without a final slash, plus the
+            // session id.
+            var sessionUri = new Uri(base.Request.RequestUri.GetLeftPart(UriPartial.Path).TrimEnd('/') + "/" + session.SessionId);
             return Created(sessionUri, session.Session.ToV1AcquisitionSession());
         }
 
@@ -328,7 +328,7 @@ namespace PELRELIN.ModalityApi.V1.Service.Controllers
             // Image links are made absolute from the fixed v1 prefix, not from the route of the
             // current request.
             var routePrefix = _webHostMapper.MapVirtualToAbsoluteUrl("api/pelrelin/modality/v1/acquisition");
-            return Ok(session.GetImages().Select(image => image.ToV1ImageInfo(routePrefix, sessionId, image.Id)));
+            return Ok(session.GetImages(0, 0).Select(image => image.ToV1ImageInfo(routePrefix, sessionId, image.Id)));
         }
 
         [HttpGet]

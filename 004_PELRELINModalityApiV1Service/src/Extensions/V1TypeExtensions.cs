@@ -207,9 +207,9 @@ namespace PELRELIN.ModalityApi.V1.Service.Extensions
         {
             switch (binningMode)
             {
-                case Acquisition.BinningMode.Default:
+                case Acquisition.BinningMode.Unbinned:
                     return Types.BinningMode.Default;
-                case Acquisition.BinningMode.Super:
+                case Acquisition.BinningMode.Binned:
                     return Types.BinningMode.Super;
                 // A binning mode the V1 API does not know is reported as Default.
                 default:
@@ -239,13 +239,13 @@ namespace PELRELIN.ModalityApi.V1.Service.Extensions
             switch (binningMode)
             {
                 case Types.BinningMode.Default:
-                    return Acquisition.BinningMode.Default;
+                    return Acquisition.BinningMode.Unbinned;
                 case Types.BinningMode.Super:
-                    return Acquisition.BinningMode.Super;
-                // A V1 binning mode with no plugin counterpart is sent to the device as Default,
+                    return Acquisition.BinningMode.Binned;
+                // A V1 binning mode with no plugin counterpart is sent to the device as Unbinned,
                 // with no error for the caller.
                 default:
-                    return Acquisition.BinningMode.Default;
+                    return Acquisition.BinningMode.Unbinned;
             }
         }
 

@@ -61,12 +61,12 @@ namespace PELRELIN.FiltersApi.V1.Service.Controllers
 
                 SidexisFilterInfo.SelectFilterParam param = new SidexisFilterInfo.SelectFilterParam()
                 {
-                    Binning = imageResource.ImageInfo.AcquisitionInfo?.Binning ?? Evvovik.Melretra.SidexisPlugin.Types.Acquisition.BinningMode.Modus1,
+                    Binning = (Evvovik.Melretra.Filters.SelectFilterInfo.BinningMode)(imageResource.ImageInfo.AcquisitionInfo?.Binning ?? Evvovik.Melretra.SidexisPlugin.Types.Acquisition.BinningMode.Binned),
                     Enhancement = selectFilterImageParam.EnhancementMode.FromV1EnhancementMode(),
                     LutTransform = imageResource.ImageInfo.LutInfo
                 };
 
-                var newBitmapSource = await this._filterService.SelectFilter(source, param: param);
+                var newBitmapSource = await this._filterService.SelectFilter(source, selectFilterParam: param);
                 if (newBitmapSource == null)
                 {
                     return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, "Unable to apply filter to image resource id: " + id);
@@ -111,13 +111,13 @@ namespace PELRELIN.FiltersApi.V1.Service.Controllers
 
                 SidexisFilterInfo.SupremeFilterParam param = new SidexisFilterInfo.SupremeFilterParam()
                 {
-                    Binning = imageResource.ImageInfo.AcquisitionInfo?.Binning ?? Evvovik.Melretra.SidexisPlugin.Types.Acquisition.BinningMode.Modus0,
+                    Binning = (Evvovik.Melretra.Filters.Supreme33FilterInfo.BinningMode)(imageResource.ImageInfo.AcquisitionInfo?.Binning ?? Evvovik.Melretra.SidexisPlugin.Types.Acquisition.BinningMode.Unbinned),
                     Task = supremeFilterImageParam.Task.ToSupremeTaskName(),
                     Sharpness = supremeFilterImageParam.Sharpness / 100.0,
                     LutTransform = imageResource.ImageInfo.LutInfo
                 };
 
-                var newBitmapSource = await this._filterService.Supreme33Filter(source, param: param);
+                var newBitmapSource = await this._filterService.Supreme33Filter(source, supremeFilterParam: param);
                 if (newBitmapSource == null)
                 {
                     return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, "Unable to apply filter to image resource id: " + id);
@@ -176,7 +176,7 @@ namespace PELRELIN.FiltersApi.V1.Service.Controllers
                     LutTransform = imageResource.ImageInfo.LutInfo
                 };
 
-                var newBitmapSource = await this._filterService.OmegaFilter(source, param: param);
+                var newBitmapSource = await this._filterService.OmegaFilter(source, omegaFilterParam: param);
                 if (newBitmapSource == null)
                 {
                     return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, "Unable to apply filter to image resource id: " + id);

@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Http;
 using System.Web;
 using System.Web.Http;
+using System.Web.Http.Results;
 using System.IO;
 using System.Threading.Tasks;
 using Microsoft.Web.Http;

@@ -5,7 +5,7 @@ using AcquisitionInfo = Evvovik.Melretra.SidexisPlugin.Types.Acquisition.Acquisi
 using ImageInfo = Evvovik.Melretra.SidexisPlugin.Types.Acquisition.ImageInfo;
 using LutInfo = Evvovik.Melretra.SidexisPlugin.Types.Acquisition.LutInfo;
 using FiltersImageResource = Evvovik.Melretra.SidexisPlugin.Types.Filters.ImageResource;
-using ModalitySession = Evvovik.Melretra.SidexisPlugin.Types.Filters.ModalitySession;
+using ModalitySession = PELRELIN.FiltersApi.V1.Types.ModalitySession;
 using SidexisFilterInfo = Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Session.SidexisFilterInfo;
 using V1ModalitySession = PELRELIN.FiltersApi.V1.Types.ModalitySession;
 using V1ImageInfo = PELRELIN.FiltersApi.V1.Types.ImageInfo;
@@ -14,6 +14,8 @@ using V1LutInfo = PELRELIN.FiltersApi.V1.Types.LutInfo;
 using V1BinningMode = PELRELIN.FiltersApi.V1.Types.BinningMode;
 using V1EnhancementMode = PELRELIN.FiltersApi.V1.Types.EnhancementMode;
 using V1TaskName = PELRELIN.FiltersApi.V1.Types.TaskName;
+using Evvovik.Filters.Omega.V1.Types;
+using Evvovik.Melretra.Filters;
 
 namespace PELRELIN.FiltersApi.V1.Service.Extensions
 {
@@ -109,10 +111,10 @@ namespace PELRELIN.FiltersApi.V1.Service.Extensions
         {
             switch (binningMode)
             {
-                case V1BinningMode.Modus0:
-                    return BinningMode.Modus0;
-                case V1BinningMode.Modus1:
-                    return BinningMode.Modus1;
+                case V1BinningMode.Unbinned:
+                    return BinningMode.Unbinned;
+                case V1BinningMode.Binned2X2:
+                    return BinningMode.Binned;
 
             }
             throw new InvalidCastException($"Unknown Binning Mode: {binningMode}");
@@ -122,63 +124,63 @@ namespace PELRELIN.FiltersApi.V1.Service.Extensions
         {
             switch (binningMode)
             {
-                case BinningMode.Modus0:
-                    return V1BinningMode.Modus0;
-                case BinningMode.Modus1:
-                    return V1BinningMode.Modus1;
+                case BinningMode.Unbinned:
+                    return V1BinningMode.Unbinned;
+                case BinningMode.Binned:
+                    return V1BinningMode.Binned2X2;
 
             }
             throw new InvalidCastException($"Unknown Binning Mode: {binningMode}");
         }
 
         // Image Processing
-        public static SidexisFilterInfo.SelectFilterParam.EnhancementMode FromV1EnhancementMode(this V1EnhancementMode? enhancementMode)
+        public static SelectFilterInfo.EnhancementMode FromV1EnhancementMode(this V1EnhancementMode? enhancementMode)
         {
             switch (enhancementMode)
             {
-                case V1EnhancementMode.Perio:
-                    return SidexisFilterInfo.SelectFilterParam.EnhancementMode.Perio;
-                case V1EnhancementMode.Detail:
-                    return SidexisFilterInfo.SelectFilterParam.EnhancementMode.Detail;
-                case V1EnhancementMode.Enhanced:
-                    return SidexisFilterInfo.SelectFilterParam.EnhancementMode.Enhanced;
-                case V1EnhancementMode.Light:
-                    return SidexisFilterInfo.SelectFilterParam.EnhancementMode.Light;
+                case V1EnhancementMode.Smooth:
+                    return SelectFilterInfo.EnhancementMode.Smooth;
+                case V1EnhancementMode.EdgeLow:
+                    return SelectFilterInfo.EnhancementMode.EdgeLow;
+                case V1EnhancementMode.EdgeHigh:
+                    return SelectFilterInfo.EnhancementMode.EdgeHigh;
+                case V1EnhancementMode.EdgePro:
+                    return SelectFilterInfo.EnhancementMode.EdgePro;
             }
 
             throw new InvalidCastException($"Unknown Enhancement Mode: {enhancementMode}");
         }
 
-        public static SidexisFilterInfo.SupremeFilterParam.TaskName ToSupremeTaskName(this V1TaskName? taskName)
+        public static Supreme33FilterInfo.TaskName ToSupremeTaskName(this V1TaskName? taskName)
         {
             switch (taskName)
             {
-                case V1TaskName.Endo:
-                    return SidexisFilterInfo.SupremeFilterParam.TaskName.Endo;
-                case V1TaskName.Implant:
-                    return SidexisFilterInfo.SupremeFilterParam.TaskName.Implant;
-                case V1TaskName.Periodontology:
-                    return SidexisFilterInfo.SupremeFilterParam.TaskName.Perio;
+                case V1TaskName.General:
+                    return Supreme33FilterInfo.TaskName.General;
+                case V1TaskName.Endodontic:
+                    return Supreme33FilterInfo.TaskName.Endodontic;
+                case V1TaskName.Periodontic:
+                    return Supreme33FilterInfo.TaskName.Periodontic;
                 case V1TaskName.Restorative:
-                    return SidexisFilterInfo.SupremeFilterParam.TaskName.Restorative;
-                case V1TaskName.Surgery:
-                    return SidexisFilterInfo.SupremeFilterParam.TaskName.Surgery;
+                    return Supreme33FilterInfo.TaskName.Restorative;
+                case V1TaskName.Hygiene:
+                    return Supreme33FilterInfo.TaskName.Hygiene;
             }
             throw new InvalidCastException($"Unknown task name {taskName}");
         }
 
-        public static SidexisFilterInfo.OmegaFilterParam.OmegaFilterParamSettings ToOmegaTaskName(this V1TaskName? taskName)
+        public static OmegaFilterInfo.OmegaFilterParamSettings ToOmegaTaskName(this V1TaskName? taskName)
         {
             switch (taskName)
             {
                 case V1TaskName.Restorative:
-                    return SidexisFilterInfo.OmegaFilterParam.OmegaFilterParamSettings.Restorative;
-                case V1TaskName.Periodontology:
-                    return SidexisFilterInfo.OmegaFilterParam.OmegaFilterParamSettings.Interproximal;
-                case V1TaskName.Surgery:
-                    return SidexisFilterInfo.OmegaFilterParam.OmegaFilterParamSettings.Surgery;
-                case V1TaskName.Endo:
-                    return SidexisFilterInfo.OmegaFilterParam.OmegaFilterParamSettings.Endo;
+                    return OmegaFilterInfo.OmegaFilterParamSettings.IO7_RESTORATIVE;
+                case V1TaskName.Periodontic:
+                    return OmegaFilterInfo.OmegaFilterParamSettings.IO7_PERIO;
+                case V1TaskName.General:
+                    return OmegaFilterInfo.OmegaFilterParamSettings.IO7_GENERALDENTISTRY;
+                case V1TaskName.Endodontic:
+                    return OmegaFilterInfo.OmegaFilterParamSettings.IO7_ENDO;
             }
             throw new InvalidCastException($"Unknown task name {taskName}");
         }

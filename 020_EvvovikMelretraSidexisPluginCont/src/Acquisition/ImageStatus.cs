@@ -55,5 +55,33 @@ namespace Evvovik.Melretra.SidexisPlugin.Contracts.Acquisition
         /// Processing/decoding
         /// </summary>
         Processing,
+
+        // The Velocity device's names for three of the states above (the last one keeps the numbering below).
+        ImagerInitializing = Initializing,
+        NoSensorAttached = NoSensor,
+        Busy = Processing,
+
+        // The states the Synergy USB device reports.
+        DataNotValid,
+        Off,
+        OperationReady,
+        ReadImage,
+        StartDetection,
+        Integrate,
+        Clear,
+
+        // The states the WiFi device reports.
+        Aborted,
+        Unknown,
+        Capturing,
+        Exposing,
+        Exposed,
+        Reading,
+        Read,
+
+        // The states only the Velocity device reports.
+        InitializationFailure,
+        Ok,
+        ExposureFailure,
     }
 }

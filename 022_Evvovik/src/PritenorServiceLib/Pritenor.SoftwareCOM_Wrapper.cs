@@ -5,7 +5,7 @@ namespace PritenorServiceLib
 {
     [ComImport]
     [Guid("E43AE360-5E76-4C8A-A99E-BA8DA24F300E")]
-    [TypeIdentifier]
+    // Not embedded ([TypeIdentifier] dropped here and on the delegate): the service's stand-in implements these.
     public interface IPritenorDevice
     {
         [MethodImpl(MethodImplOptions.InternalCall)]
@@ -68,6 +68,5 @@ namespace PritenorServiceLib
         int ReadData([In] int dataID, [MarshalAs(UnmanagedType.Struct)] out object data, [MarshalAs(UnmanagedType.BStr)] out string metaData);
     }
 
-    [TypeIdentifier("DC2C2685-2B8B-438B-B334-471FA95B80F9", "PritenorServiceLib._IPritenorDeviceEvents_OnDataReceivedEventHandler")]
     public delegate void _IPritenorDeviceEvents_OnDataReceivedEventHandler([In] int dataID, [In] int numBytesReceived, [In] int totalBytes);
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using Evvovik.Melretra.SidexisPlugin.SynergyDevice.Contracts;
-using Evvovik.Melretra.SidexisPlugin.USBHost.Melretra.MelretraTypes;
+using static Evvovik.Melretra.SidexisPlugin.USBHost.Melretra.MelretraTypes;
 
 namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice.Contracts.Dto
 {

@@ -1,4 +1,4 @@
-using Evvovik.Melretra.SidexisPlugin.USBHost.Melretra.MelretraTypes;
+using static Evvovik.Melretra.SidexisPlugin.USBHost.Melretra.MelretraTypes;
 using System;
 using System.Text;
 

@@ -53,6 +53,8 @@ namespace Evvovik.Melretra.SidexisPlugin.USBHost.Melretra
             SENSORFMW = 2,  // Hal/Hermes
             SENSORMFG = 3,  // --unused--
             SENSORBOOT = 4, // Hal only
+            // Used by the Synergy device code; the protocol values of these members are not in the tree.
+            IR_CPLD, IR_CPU, UPGRADE_SENSOR_FULL, UPGRADE_SENSOR_OPERATIONAL,
         }
 
         public enum UPGRADE_START_PARAMS : uint
@@ -62,6 +64,8 @@ namespace Evvovik.Melretra.SidexisPlugin.USBHost.Melretra
             UPGRADE_SENSOR = 3,           // Sensor Manufacturing (--unused--)
             UPGRADE_SENSOR_UPGRADE = 4,   // Sensor Firmware (Hal/Hermes)
             UPGRADE_SENSOR_BOOT = 7,      // Sensor boot (Hal only)
+            // Used by the Synergy device code; the protocol values of these members are not in the tree.
+            DOWNLOAD_UPGRADE, DOWNLOAD_IR, DOWNLOAD_TABLES,
         }
 
         public enum USB_COMMANDS : uint
@@ -73,10 +77,15 @@ namespace Evvovik.Melretra.SidexisPlugin.USBHost.Melretra
             ReadBlock = 5,    // Large block read command
             WriteBlock = 6,    // Large block write command
             Suspend = 7,    // Suspend function
+            // Used by the Synergy device code; the protocol values of these members are not in the tree.
+            USB_COMMAND_REQUEST_DATA, USB_COMMAND_STOP, USB_COMMAND_SET_MODE,
         }
 
         public enum UPGRADE_COMMANDS : uint
         {
+            // Used by the Synergy device code; the protocol values of these members are not in the tree. They
+            // come first, so that their numbers are none of the letters below.
+            UPGRADE_FIND, UPGRADE_ERASE, UPGRADE_PROGRAM, UPGRADE_PROGRAM_FPGA,
             /// <summary>
             /// Each value is the ASCII code of the letter in its comment, so new commands should
             /// follow the same single-letter scheme.
@@ -121,7 +130,11 @@ namespace Evvovik.Melretra.SidexisPlugin.USBHost.Melretra
             GetPattern = 102,   // Get the pattern data
             GetParams = 103,   // Get sensor parameters
             ExternalTrig = 104,   // Set external trigger mode
-            GetSensorRev = 105    // Get the sensor revision
+            GetSensorRev = 105,   // Get the sensor revision
+            // Used by the Synergy device code; the protocol values of these members are not in the tree.
+            REQUEST_GET_SYSTEM_TYPE, REQUEST_PREPARE_EXPOSURE, USB_PRM_START_PROCESSING_CONTROL, REQUEST_END_EXPOSURE,
+            REQUEST_GET_PARAMS, REQUEST_TEST_PATTERN, STATUS, REQUEST_GET_VERSIONS, REQUEST_READ_ID, DARK_MODE,
+            USB_PRM_START_PARAMS,
         }
 
         /// <summary>
@@ -141,7 +154,9 @@ namespace Evvovik.Melretra.SidexisPlugin.USBHost.Melretra
             PatternReady = 4,
             WriteDataReady = 5,
             ReadDataReady = 6,
-            CrcReady = 7
+            CrcReady = 7,
+            // Used by the Synergy device code; the protocol values of these members are not in the tree.
+            Success, SuccessGain, Underexposed, Overexposed, CorrectionFail,
         }
 
         /// <summary>
@@ -156,7 +171,9 @@ namespace Evvovik.Melretra.SidexisPlugin.USBHost.Melretra
             WaitImage = 3,
             Accumulate = 4,
             Subtract = 5,
-            Upgrade = 6
+            Upgrade = 6,
+            // Used by the Synergy device code; the protocol values of these members are not in the tree.
+            Idle, Exposure, Downloading, Correcting, Complete, Fail,
         }
 
         /// <summary>

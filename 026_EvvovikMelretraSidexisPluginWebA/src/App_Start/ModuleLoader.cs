@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
@@ -31,7 +32,9 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.App_Start
           var assembly = Assembly.LoadFrom(path);
           if (assembly.GetReferencedAssemblies().Any(reference => reference.Name == contractsName))
           {
-            catalog.Catalogs.Add(new AssemblyCatalog(assembly));
+            // Only the classes marked [Export]: MEF reflects every member of the types it is given, and under Mono
+            // a type with a WPF type in a member's signature (such as a filter adapter) can't be reflected.
+            catalog.Catalogs.Add(new TypeCatalog(assembly.GetTypes().Where(type => type.IsDefined(typeof(ExportAttribute), false))));
           }
         }
         catch (Exception e)
@@ -49,7 +52,17 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.App_Start
         Modules.Add(module);
       }
 
-      Modules.ForEach(module => module.Initialize(container));
+      foreach (var module in Modules)
+      {
+        try
+        {
+          module.Initialize(container);
+        }
+        catch (Exception e)
+        {
+          Log.Error($"Exception while initializing module {module.GetType().FullName}", e);
+        }
+      }
     }
 
     public static void UninitializeModules()

@@ -38,9 +38,19 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.App_Start
       container.RegisterSingleton<IDeviceModuleRegistrar, DeviceModuleRegistrar>();
       container.RegisterSingleton<IDeviceRegistrar, DeviceRegistrar>();
       container.RegisterSingleton<IDeviceManager, DeviceManager>();
+      container.RegisterSingleton<Contracts.Acquisition.IAcquisitionManager, AcquisitionManager>();
       container.RegisterSingleton<IPackageManager, PackageManager>();
       container.RegisterSingleton<ISidexisApiFactory, SidexisApiFactory>();
       container.RegisterSingleton<ISingleImageViewsetFactory, SingleImageViewsetFactory>();
+      container.RegisterSingleton<Contracts.Filter.IFilterRegistrar, FilterRegistrar>();
+      container.RegisterSingleton<Contracts.Filter.IFilterService, FilterService>();
+      container.RegisterSingleton<Contracts.Filter.IFilterImageManager, FilterImageManager>();
+      // One per listener: each holds the registration of its own device class.
+      container.RegisterType<Contracts.DeviceNotification.IDeviceNotificationProvider, DeviceNotificationProvider>();
+      container.RegisterSingleton<Contracts.PowerManagement.IPowerNotificationProvider, PowerNotificationProvider>();
+      container.RegisterSingleton<Contracts.SensorSerialization.ISensorSerializationConverter, SensorSerializationConverter>();
+      // Made when a device listener first asks for it; it records the devices from then on.
+      container.RegisterSingleton<Contracts.FleetManagement.IFleetManager, FleetManager>();
       // Made per use: the callers dispose the helper.
       container.RegisterType<ISidexisApiHelper, SidexisApiHelperV6>();
     }

@@ -1,15 +1,17 @@
 // Stand-in for the Velocity USB interface with a sensor attached, the hardware behind the vendor's CyUSB library,
 // which can't be had here. The simulated device is a stand-in: it is plugged in at start when the environment
-// variable CYUSB_SIMULATED_VELOCITY is 1 (or true), and Plug/Unplug put it in and take it out at run time, raising
-// Arrived/Removed with its path. It answers the request/response protocol of VelocityUsbDevice from its own state:
-// a 2-byte request {command, parameter} on endpoint 0x01, a 6-byte header {result, endpoint, int length} on 0x81,
-// the payload on 0x82, and a 4-byte status {state, binning, sensor connected, error} on the interrupt endpoint 0x83
-// after every change of state or binning.
+// variable CYUSB_SIMULATED_VELOCITY is 1 (or true); when the variable names a file instead, it is plugged in while
+// that file exists. Plug/Unplug put it in and take it out at run time, raising Arrived/Removed with its path and
+// announcing its interface through the device-change broadcasts (stubs/DeviceBroadcasts). It answers the
+// request/response protocol of VelocityUsbDevice from its own state: a 2-byte request {command, parameter} on
+// endpoint 0x01, a 6-byte header {result, endpoint, int length} on 0x81, the payload on 0x82, and a 4-byte status
+// {state, binning, sensor connected, error} on the interrupt endpoint 0x83 after every change of state or binning.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Threading;
+using DeviceBroadcasts;
 
 namespace CyUSB
 {
@@ -56,7 +58,10 @@ namespace CyUSB
         private static readonly int[,] BadPixels = { { 200, 150 }, { 400, 300 }, { 600, 450 } };
 
         private static readonly object PlugLock = new object();
-        private static SimulatedVelocity _current = IsSettingOn() ? new SimulatedVelocity() : null;
+        private static readonly string PlugFile = IsSettingOn() ? null : Environment.GetEnvironmentVariable(SettingName);
+        private static SimulatedVelocity _current = IsSettingOn() || IsPlugFilePresent() ? new SimulatedVelocity() : null;
+        private static readonly Timer PlugFileWatch = string.IsNullOrEmpty(PlugFile) ? null
+            : new Timer(_ => { if (IsPlugFilePresent()) Plug(); else Unplug(); }, null, 100, 100);
 
         private readonly object _sync = new object();
         private readonly Queue<byte[]> _pendingStatus = new Queue<byte[]>();
@@ -93,6 +98,7 @@ namespace CyUSB
                 _current = new SimulatedVelocity();
             }
             Arrived?.Invoke(DevicePath);
+            DeviceInterfaceBroadcasts.Arrive(InterfaceGuid, DevicePath);
         }
 
         /// <summary>
@@ -117,12 +123,18 @@ namespace CyUSB
                 Monitor.PulseAll(velocity._sync);
             }
             Removed?.Invoke(DevicePath);
+            DeviceInterfaceBroadcasts.Remove(InterfaceGuid, DevicePath);
         }
 
         private static bool IsSettingOn()
         {
             var value = Environment.GetEnvironmentVariable(SettingName);
             return value == "1" || string.Equals(value, "true", StringComparison.OrdinalIgnoreCase);
+        }
+
+        private static bool IsPlugFilePresent()
+        {
+            return !string.IsNullOrEmpty(PlugFile) && File.Exists(PlugFile);
         }
 
         internal void Wake()

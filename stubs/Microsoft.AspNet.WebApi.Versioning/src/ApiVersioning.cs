@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
 using System.Web.Http.Controllers;
+using System.Web.Http.Dispatcher;
 using System.Web.Http.Routing;
 
 namespace Microsoft.Web.Http.Versioning
@@ -26,6 +27,7 @@ namespace Microsoft.Web.Http.Versioning
             var options = new ApiVersioningOptions();
             setupAction?.Invoke(options);
             configuration.Properties[typeof(ApiVersioningOptions)] = options;
+            configuration.Services.Replace(typeof(IHttpControllerSelector), new Dispatcher.ApiVersionControllerSelector(configuration));
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -30,6 +31,9 @@ namespace SensorPlugin.Tests.Service
         }
 
         public string Folder { get; }
+
+        /// <summary>Environment variables the service is started with, besides MONO_IOMAP.</summary>
+        public IDictionary<string, string> EnvironmentVariables { get; } = new Dictionary<string, string>();
 
         public int Port { get; }
 
@@ -77,6 +81,8 @@ namespace SensorPlugin.Tests.Service
                 RedirectStandardError = true
             };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            foreach (var variable in EnvironmentVariables)
+                info.EnvironmentVariables[variable.Key] = variable.Value;
             _process = Process.Start(info);
             _process.OutputDataReceived += (s, e) => { lock (_output) _output.AppendLine(e.Data); };
             _process.ErrorDataReceived += (s, e) => { lock (_output) _output.AppendLine(e.Data); };

@@ -42,11 +42,12 @@ namespace SensorPlugin.Tests.Service
         }
 
         [Fact]
-        public async Task Modules_ListNoDeviceModuleUntilOneIsLoaded()
+        public async Task Modules_ListTheLoadedModule_WithoutDevicesWhenNoneIsPlugged()
         {
             var client = _service.Client();
-            Assert.Equal("[]", await client.GetStringAsync("api/modules"));
-            Assert.Equal("false", await client.GetStringAsync("api/modules/Velocity"));
+            Assert.Contains("\"Velocity\"", await client.GetStringAsync("api/modules"));
+            Assert.Equal("true", await client.GetStringAsync("api/modules/Velocity"));
+            Assert.Equal("false", await client.GetStringAsync("api/modules/Unknown"));
             Assert.Equal("[]", await client.GetStringAsync("api/modules/Velocity/devices"));
         }
 

@@ -24,7 +24,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
         {
             bool result = false;
             var device = _deviceManager.GetDevice(deviceId);
-            if (device != null && device.DeviceStatus == DeviceStatus.Idle)
+            if (device != null && device.DeviceStatus == DeviceStatus.Ready)
             {
                 device.DeviceStatus = DeviceStatus.Busy;
                 if (device is IVelocityDiagnostics velocityTester)
@@ -32,7 +32,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
                     result = velocityTester.TestSensor();
                 }
 
-                device.DeviceStatus = DeviceStatus.Idle;
+                device.DeviceStatus = DeviceStatus.Ready;
             }
 
             return result;
@@ -44,7 +44,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
         {
             bool result = false;
             var device = _deviceManager.GetDevice(deviceId);
-            if (device != null && device.DeviceStatus == DeviceStatus.Idle)
+            if (device != null && device.DeviceStatus == DeviceStatus.Ready)
             {
                 device.DeviceStatus = DeviceStatus.Busy;
                 if (device is IVelocityDiagnostics velocityTester)
@@ -52,7 +52,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
                     result = velocityTester.TestUsbInterface();
                 }
 
-                device.DeviceStatus = DeviceStatus.Idle;
+                device.DeviceStatus = DeviceStatus.Ready;
             }
 
             return result;

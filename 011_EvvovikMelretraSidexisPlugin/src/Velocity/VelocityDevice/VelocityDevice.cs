@@ -19,12 +19,10 @@ using Evvovik.Melretra.SidexisPlugin.Contracts.Acquisition;
 using Evvovik.Melretra.SidexisPlugin.Contracts.DeviceManagement;
 using Evvovik.Melretra.SidexisPlugin.Contracts.Settings;
 using Evvovik.Melretra.SidexisPlugin.Contracts.FleetManagement;
-using Evvovik.Melretra.SidexisPlugin.Contracts.Media;
 using Evvovik.Melretra.SidexisPlugin.Contracts.SensorSerialization;
 using Evvovik.Melretra.SidexisPlugin.Contracts.WebHosting;
 using Evvovik.Melretra.SidexisPlugin.Types.Acquisition;
 using Evvovik.Melretra.SidexisPlugin.Types.Devices;
-using Evvovik.Melretra.SidexisPlugin.Types.Media;
 using Evvovik.Melretra.SidexisPlugin.Velocity.Contracts;
 using Evvovik.Melretra.SidexisPlugin.Velocity.Contracts.FirmwarePackage;
 using Evvovik.Melretra.SidexisPlugin.Velocity.Calibration.Contracts;
@@ -128,7 +126,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
           ClearCachedSensorData();
           _cachedVelocityDeviceInfo = null;
 
-          DeviceStatus = DeviceStatus.NoDevice;
+          DeviceStatus = DeviceStatus.NotPlugged;
           ImageStatus = ImageStatus.NoHardware;
         }
 
@@ -156,7 +154,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
           }
 
 
-          DeviceStatus = DeviceStatus.OK;
+          DeviceStatus = DeviceStatus.Ready;
         }
       }
     }
@@ -249,7 +247,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
       {
         _deviceStatus = value;
         Log.Info(string.Format("Device status changed to {0}", _deviceStatus));
-        _deviceManager.SendDeviceChangedNotification(this.DeviceId, DeviceModification.HealthChanged);
+        _deviceManager.SendDeviceChangedNotification(this.DeviceId, DeviceModification.StatusChanged);
       }
     }
 
@@ -437,7 +435,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
           // Velocity ReadDeviceInfo returns Major.Minor.Build in three different bytes.
           int majorVersion = (_cachedVelocityDeviceInfo.FirmwareVersion >> 8) & 0xFF;
           int minorVersion = (_cachedVelocityDeviceInfo.FirmwareVersion) & 0xFF;
-          int buildVersion = _cachedVelocityDeviceInfo.FirmwareBuildVersion;
+          uint buildVersion = _cachedVelocityDeviceInfo.FirmwareBuildVersion;
           firmwareVersionString = $"{majorVersion}.{minorVersion}.{buildVersion}";
         }
 
@@ -615,7 +613,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
           int imageWidth = isBinned ? sensorInfo.Width >> 1 : sensorInfo.Width;
           int imageHeight = isBinned ? sensorInfo.Height >> 1 : sensorInfo.Height;
           int stride = imageWidth * 2; // Rows are always aligned on 4 byte intervals, and our data is 16 bit per pixel.
-          double resolution = 24.5 / (isBinned ? .03 : .015); // DPI
+          double resolution = 25.4 / (isBinned ? .03 : .015); // DPI
           var rawSource = BitmapSource.Create(imageWidth, imageHeight, resolution, resolution, PixelFormats.Gray16, null, imageData, stride);
 
           // pull out Status.Binning, rotate calibration data according to binning value as it comes back from the device
@@ -1381,7 +1379,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
         {
           Log.Info("Sensor disconnected - clearing sensor data cache...");
           ClearCachedSensorData();
-          var modification = DeviceModification.SensorDisconnect;
+          var modification = DeviceModification.SensorRemoved;
           _deviceManager.SendDeviceChangedNotification(this.DeviceId, modification);
         }
       }
@@ -1397,7 +1395,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
           {
             CreateCachedSensorData();
           }
-          var modification = DeviceModification.SensorConnect;
+          var modification = DeviceModification.SensorAdded;
           _deviceManager.SendDeviceChangedNotification(this.DeviceId, modification);
           IsSensorDataCacheInProcess = false;
           Log.Info("Sensor connected - sensor cache created and modification event sent.");
@@ -2155,7 +2153,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
         else
         {
           Log.Info($"Host configured, ImageStatus = {currentStatus}");
-          _velocityUsbDevice.SetLedState((currentStatus == ImageStatus.Ready) ? (int)UsbLedStatus.OnSoftwareControlled : (int)UsbLedStatus.OffSoftwareControlled);
+          _velocityUsbDevice.SetLedState((currentStatus == ImageStatus.Ready) ? (byte)UsbLedStatus.OnSoftwareControlled : (byte)UsbLedStatus.OffSoftwareControlled);
         }
 
       }

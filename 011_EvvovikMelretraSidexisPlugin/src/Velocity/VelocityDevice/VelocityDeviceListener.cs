@@ -112,7 +112,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
 
             switch (e.PowerEvent)
             {
-                case PowerEvents.Suspend:
+                case PowerEvents.PBT_APMSUSPEND:
                     Log.Debug("Removing existing Velocity devices...");
                     // Make sure to detach all devices while the pc is in standby.
                     // Otherwise exceptions thrown, because the devices will no longer be available.
@@ -126,7 +126,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
                         }
                     }
                     return;
-                case PowerEvents.ResumeSuspend:
+                case PowerEvents.PBT_APMRESUMESUSPEND:
                     Log.Debug("Resuming status thread after suspend. Adding currently connected devices...");
                     // Add devices, which are currently connected and not added yet.
                     AddConnectedDevices();

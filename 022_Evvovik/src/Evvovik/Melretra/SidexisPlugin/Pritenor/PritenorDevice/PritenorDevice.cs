@@ -906,8 +906,9 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
         #endregion IDisposable Members
 
         /// <summary>
-        /// Resolves the COM class by its fixed CLSID and activates a new instance on every call;
-        /// the instance is not released here. Any failure is logged and yields null, which is why
+        /// Resolves the COM class by its fixed CLSID, or the managed coclass of the service's interop
+        /// assembly when one is beside the exe, and activates a new instance on every call; the
+        /// instance is not released here. Any failure is logged and yields null, which is why
         /// every caller uses ?. on the result.
         /// </summary>
         private static PritenorServiceLib.PritenorDeviceManager CreatePritenorDeviceManager()
@@ -915,7 +916,8 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
             PritenorServiceLib.PritenorDeviceManager manager = null;
             try
             {
-                Type mgrType = Marshal.GetTypeFromCLSID(new Guid("4F7B26BB-752D-426F-B5FE-E4A79390FC9B"));
+                Type mgrType = Type.GetType("PritenorServiceLib.PritenorDeviceManagerClass, PritenorServiceLib")
+                    ?? Marshal.GetTypeFromCLSID(new Guid("4F7B26BB-752D-426F-B5FE-E4A79390FC9B"));
                 manager = (PritenorServiceLib.PritenorDeviceManager)Activator.CreateInstance(mgrType);
             }
             catch (Exception ex)

@@ -10,6 +10,7 @@ using Evvovik.Melretra.SidexisPlugin.Contracts.WebHosting;
 using Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice.Contracts;
 using Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice.Contracts.Models;
 using Evvovik.Melretra.SidexisPlugin.Types.Devices;
+using DeviceStatus = Evvovik.Melretra.SidexisPlugin.Types.Devices.DeviceStatus;
 
 namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
 {
@@ -50,7 +51,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
                 Log.Info("PritenorComDeviceManager_OnDeviceDisconnected " + pritenorDevice.DeviceName);
                 pritenorDevice.OnDisconnected(pritenorUUID);
                 var deviceId = _deviceManager.CreateDeviceId(ValsaRa.DeviceType, pritenorUUID);
-                _deviceManager.SendDeviceChangedNotification(deviceId, DeviceModification.Updated);
+                _deviceManager.SendDeviceChangedNotification(deviceId, DeviceModification.Other);
             }
         }
 
@@ -99,7 +100,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
                 }
 
                 existingDevice.DeviceStatus = pritenorDevice.IsDeviceInUse()
-                    ? DeviceStatus.InUse
+                    ? DeviceStatus.Busy
                     : DeviceStatus.Ready;
             }
         }
@@ -152,22 +153,22 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
                             var deviceNotification = pritenorDevice as IDevice;
                             if (deviceNotification != null)
                             {
-                                var notification = DeviceModification.DetailsUpdated;
+                                var notification = DeviceModification.Other;
                                 var previousStatus = deviceNotification.DeviceStatus;
                                 deviceNotification.DeviceStatus = device.IsDeviceInUse()
-                                    ? DeviceStatus.InUse
+                                    ? DeviceStatus.Busy
                                     : DeviceStatus.Ready;
                                 if (previousStatus != deviceNotification.DeviceStatus)
                                 {
-                                    notification = DeviceModification.Updated;
+                                    notification = DeviceModification.StatusChanged;
                                 }
 
                                 if (oldMulticastData.SensorSerial != newMulticastData.SensorSerial)
                                 {
                                     notification = !string.IsNullOrEmpty(deviceNotification.GetSensorInfo()
                                         ?.SerialNumber)
-                                        ? DeviceModification.SerialNumberDetected
-                                        : DeviceModification.SerialNumberRemoved;
+                                        ? DeviceModification.SensorAdded
+                                        : DeviceModification.SensorRemoved;
                                 }
 
                                 _deviceManager.SendDeviceChangedNotification(deviceNotification.DeviceId, notification);
@@ -191,7 +192,9 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
             PritenorDeviceManager pritenorComDeviceManager = null;
             try
             {
-                var pritenorServiceType = Type.GetTypeFromCLSID(new Guid("4F7B26BB-752D-426F-B5FE-E4A79390FC9B"));
+                // The managed coclass of the service's interop assembly when one is beside the exe, else the COM class.
+                var pritenorServiceType = Type.GetType("PritenorServiceLib.PritenorDeviceManagerClass, PritenorServiceLib")
+                    ?? Type.GetTypeFromCLSID(new Guid("4F7B26BB-752D-426F-B5FE-E4A79390FC9B"));
                 pritenorComDeviceManager = (PritenorDeviceManager)Activator.CreateInstance(pritenorServiceType);
             }
             catch (COMException comEx)

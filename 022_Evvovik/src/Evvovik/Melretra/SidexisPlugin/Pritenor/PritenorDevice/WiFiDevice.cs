@@ -97,7 +97,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
                 (PritenorDevice as IDisposable)?.Dispose();
 
                 PritenorDevice = null;
-                DeviceStatus = DeviceStatus.Unknown;
+                DeviceStatus = DeviceStatus.NotPlugged;
             }
 
             PritenorDevice = device;
@@ -106,7 +106,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
             {
                 PritenorDevice.OnImageStatusChanged += OnPritenorImageStatusChanged;
 
-                DeviceStatus = ClientName != "" ? DeviceStatus.InUse : DeviceStatus.Available;
+                DeviceStatus = ClientName != "" ? DeviceStatus.Busy : DeviceStatus.Ready;
             }
         }
 
@@ -162,7 +162,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
             {
                 _deviceStatus = value;
                 Log.Info($"Device status changed to {_deviceStatus}");
-                _deviceManager.SendDeviceChangedNotification(DeviceId, DeviceModification.Status);
+                _deviceManager.SendDeviceChangedNotification(DeviceId, DeviceModification.StatusChanged);
             }
         }
 
@@ -1278,7 +1278,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
                 var batteryStrengthPercentage = BatteryStrengthPercentage;
                 if (batteryStrengthPercentage >= 66.0)
                 {
-                    return BatteryLevel.Full;
+                    return BatteryLevel.High;
                 }
                 if (batteryStrengthPercentage >= 33.0 && batteryStrengthPercentage < 66.0)
                 {

@@ -1,0 +1,9 @@
+namespace PELRELIN.ModalityApi.V1.Types
+{
+    public enum BatteryLevel
+    {
+        Low,
+        Medium,
+        High
+    }
+}

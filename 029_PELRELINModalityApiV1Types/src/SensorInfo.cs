@@ -1,0 +1,15 @@
+namespace PELRELIN.ModalityApi.V1.Types
+{
+    public class SensorInfo
+    {
+        public string ModelName { get; set; }
+        public string SerialNumber { get; set; }
+        public string Brand { get; set; }
+        public string Family { get; set; }
+        public int Size { get; set; }
+        public int Width { get; set; }
+        public int Height { get; set; }
+        public bool SupportsBinning { get; set; }
+        public string Version { get; set; }
+    }
+}

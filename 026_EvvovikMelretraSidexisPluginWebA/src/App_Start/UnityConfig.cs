@@ -42,6 +42,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.App_Start
       container.RegisterSingleton<IPackageManager, PackageManager>();
       container.RegisterSingleton<ISidexisApiFactory, SidexisApiFactory>();
       container.RegisterSingleton<ISingleImageViewsetFactory, SingleImageViewsetFactory>();
+      container.RegisterSingleton<Contracts.Sidexis.ISidexisSessionManager, SidexisSessionManager>();
       container.RegisterSingleton<Contracts.Filter.IFilterRegistrar, FilterRegistrar>();
       container.RegisterSingleton<Contracts.Filter.IFilterService, FilterService>();
       container.RegisterSingleton<Contracts.Filter.IFilterImageManager, FilterImageManager>();

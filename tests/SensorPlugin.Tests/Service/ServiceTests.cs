@@ -52,6 +52,21 @@ namespace SensorPlugin.Tests.Service
         }
 
         [Fact]
+        public async Task PostWithoutBody_IsRefusedByTheListener_AndTheServiceGoesOn()
+        {
+            using (var tcp = new System.Net.Sockets.TcpClient("localhost", _service.Port))
+            using (var stream = tcp.GetStream())
+            {
+                var request = Encoding.ASCII.GetBytes("POST /api/dose/enable HTTP/1.1\r\nHost: localhost\r\nConnection: close\r\n\r\n");
+                stream.Write(request, 0, request.Length);
+                Assert.Contains("411", new StreamReader(stream).ReadLine());
+            }
+
+            await Task.Delay(500);
+            Assert.Equal(HttpStatusCode.OK, (await _service.Client().GetAsync("api/modules")).StatusCode);
+        }
+
+        [Fact]
         public async Task ModuleSubscription_StreamsHeartbeats_AndRejectsABadInterval()
         {
             var client = _service.Client();

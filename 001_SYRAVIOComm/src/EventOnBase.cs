@@ -18,13 +18,16 @@ namespace SYRAVIO.Comm
         // Held in a field so it is not collected while the library holds its function pointer.
         private SuperCom.PEVENTPROC m_cbEventProc;
         private IntPtr m_UserEventProc = IntPtr.Zero;
+        private Action<CommEventArgs> m_eventHandler;
 
-        protected EventOnBase(int Com, IntPtr hWindowHandle, int EventKind)
+        protected EventOnBase(int Com, IntPtr hWindowHandle, int EventKind, Action<CommEventArgs> eventHandler)
         {
             m_CommId = Com;
             m_hWindowHandle = hWindowHandle;
             m_EventKind = EventKind;
+            m_eventHandler = eventHandler;
             m_cbEventProc = new SuperCom.PEVENTPROC(EventProc);
+            ReConnectEvent();
         }
 
         ~EventOnBase()
@@ -32,9 +35,12 @@ namespace SYRAVIO.Comm
             DisConnectEvent();
         }
 
-        protected abstract bool HasHandler { get; }
-
-        protected abstract int EventProc(byte Com, byte Action, Int16 wParam, IntPtr pParam);
+        private int EventProc(byte Com, byte Action, Int16 wParam, IntPtr pParam)
+        {
+            CommEventArgs e = new CommEventArgs(Com, Action, wParam, pParam);
+            m_eventHandler(e);
+            return e.RetCode;
+        }
 
         /// <summary>
         /// Registers the callback unless it already is; needs a handler and a valid port.
@@ -43,7 +49,7 @@ namespace SYRAVIO.Comm
         {
             lock (m_Lock)
             {
-                if (HasHandler && (m_UserEventProc == IntPtr.Zero) && (SuperCom.ComValid(m_CommId) == 1))
+                if ((m_eventHandler != null) && (m_UserEventProc == IntPtr.Zero) && (SuperCom.ComValid(m_CommId) == 1))
                 {
                     m_UserEventProc = SuperCom.GetCallBackPtr(m_CommId, m_EventKind, m_hWindowHandle,
                         Marshal.GetFunctionPointerForDelegate(m_cbEventProc));

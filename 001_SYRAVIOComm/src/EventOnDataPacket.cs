@@ -9,25 +9,9 @@ namespace SYRAVIO.Comm
     {
         public delegate void OnDataPacketEvent(CommEventArgs e);
 
-        private OnDataPacketEvent m_eventHandler;
-
         public EventOnDataPacket(int Com, IntPtr hWindowHandle, OnDataPacketEvent eventHandler)
-            : base(Com, hWindowHandle, 0x10)
+            : base(Com, hWindowHandle, 0x10, eventHandler == null ? null : new Action<CommEventArgs>(eventHandler))
         {
-            m_eventHandler = eventHandler;
-            ReConnectEvent();
-        }
-
-        protected override bool HasHandler
-        {
-            get { return m_eventHandler != null; }
-        }
-
-        protected override int EventProc(byte Com, byte Action, Int16 wParam, IntPtr pParam)
-        {
-            CommEventArgs e = new CommEventArgs(Com, Action, wParam, pParam);
-            m_eventHandler(e);
-            return e.RetCode;
         }
     }
 }

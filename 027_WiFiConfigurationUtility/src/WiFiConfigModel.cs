@@ -1160,7 +1160,7 @@ namespace WiFiConfigurationUtility
                         }
                         catch (Exception e)
                         {
-                            string.Format("{0} {1}", Resources.TEST_FAILURE, e.Message);
+                            Status = string.Format("{0} {1}", Resources.TEST_FAILURE, e.Message);
                         }
 
                         break;

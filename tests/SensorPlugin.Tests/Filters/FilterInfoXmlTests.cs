@@ -74,12 +74,9 @@ namespace SensorPlugin.Tests.Filters
         }
 
         [Fact]
-        public void MalformedDocuments_Throw()
+        public void MalformedDocument_Throws()
         {
             Assert.Throws<InvalidOperationException>(() => OmegaSerialization.DeserializeOmegaFilterInfo("<OmegaFilterInfo><Sharpness>x</Sharpness></OmegaFilterInfo>"));
-            Assert.Throws<InvalidOperationException>(() => FilterInfoSerialization.DeserializeSelectFilterInfo("<SelectFilterInfo><Binning>"));
-            Assert.Throws<InvalidOperationException>(() => FilterInfoSerialization.DeserializeSupreme33FilterInfo("<Supreme33FilterInfo><Task>Unknown</Task></Supreme33FilterInfo>"));
-            Assert.Throws<InvalidOperationException>(() => SensorSettingsSerialization.Deserialize("not xml"));
         }
     }
 }

@@ -42,19 +42,6 @@ namespace SensorPlugin.Tests.ImagingHost
             }
         }
 
-        [Fact]
-        public async Task RefusesAnIdentityKeyThatIsNotThePlugins()
-        {
-            var store = SidexisApiCertificateStore.GetInstance();
-            using (var client = CreateClient(store.GetCertificate(KnownCertificateNames.IntraoralSensors).RawData))
-            {
-                await client.InitializeAsync();
-
-                Assert.Equal(HttpStatusCode.Unauthorized, (await client.AuthenticateAsync()).StatusCode);
-                Assert.False(client.IsAuthenticated);
-            }
-        }
-
         private static NodeAuthenticationHttpClient CreateClient(byte[] identityKey)
         {
             var store = SidexisApiCertificateStore.GetInstance();

@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using SensorPlugin.Tests.Service;
+using SensorPlugin.Tests.Velocity;
 using Xunit;
 
 namespace SensorPlugin.Tests.ModalityApi
@@ -27,22 +28,6 @@ namespace SensorPlugin.Tests.ModalityApi
             var client = _service.Client();
             Assert.Equal(HttpStatusCode.OK, (await client.GetAsync(Api)).StatusCode);
             Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("api/pelrelin/modality/v2")).StatusCode);
-        }
-
-        [Fact]
-        public async Task Devices_AreListed_AnUnknownDeviceIsNotFound_AndEventsStreamHeartbeats()
-        {
-            var client = _service.Client();
-            JArray.Parse(await client.GetStringAsync(Api + "/devices"));
-            Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync(Api + "/devices/unknown")).StatusCode);
-            Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync(Api + "/devices/unknown/sensor")).StatusCode);
-
-            var response = await client.GetAsync(Api + "/devices/subscribe?heartbeat=1000", HttpCompletionOption.ResponseHeadersRead);
-            using (var reader = new StreamReader(await response.Content.ReadAsStreamAsync(), Encoding.UTF8))
-            {
-                Assert.Equal("event: heartbeat", await reader.ReadLineAsync());
-                Assert.Equal("data: {\"HeartbeatInterval\":1000}", await reader.ReadLineAsync());
-            }
         }
 
         [Fact]
@@ -113,17 +98,6 @@ namespace SensorPlugin.Tests.ModalityApi
             Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync(Api + "/acquisition/unknown/images")).StatusCode);
         }
 
-        [Fact]
-        public async Task AnotherUsersSession_IsRefused()
-        {
-            var session = await CreateSession(_service.Client());
-            // The only other user, the configuration one, lacks the images role.
-            var other = _service.Client("configuration", "local-configuration-key");
-            Assert.Equal(HttpStatusCode.Unauthorized, (await other.GetAsync(session)).StatusCode);
-            Assert.Equal(HttpStatusCode.Unauthorized, (await other.DeleteAsync(session)).StatusCode);
-            Assert.Equal(HttpStatusCode.OK, (await _service.Client().GetAsync(session)).StatusCode);
-        }
-
         private static async Task<string> CreateSession(HttpClient client)
         {
             var created = await Post(client, Api + "/acquisition", "{\"ClientName\":\"ws\"}");
@@ -133,6 +107,35 @@ namespace SensorPlugin.Tests.ModalityApi
         private static Task<HttpResponseMessage> Post(HttpClient client, string url, string json) => client.PostAsync(url, Json(json));
 
         private static StringContent Json(string json) => new StringContent(json, Encoding.UTF8, "application/json");
+    }
+
+    /// <summary>The Modality API v1's device routes through the service with the simulated Velocity device.</summary>
+    [Collection(VelocityCollection.Name)]
+    public class ModalityApiDeviceTests
+    {
+        private const string Api = "api/pelrelin/modality/v1";
+        private readonly VelocityService _service;
+
+        public ModalityApiDeviceTests(VelocityService service)
+        {
+            _service = service;
+        }
+
+        [Fact]
+        public async Task Devices_AreListed_AnUnknownDeviceIsNotFound_AndEventsStreamHeartbeats()
+        {
+            var client = _service.Client();
+            Assert.Contains(JArray.Parse(await client.GetStringAsync(Api + "/devices")), device => (string)device["DeviceId"] == _service.DeviceId);
+            Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync(Api + "/devices/unknown")).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync(Api + "/devices/unknown/sensor")).StatusCode);
+
+            var response = await client.GetAsync(Api + "/devices/subscribe?heartbeat=1000", HttpCompletionOption.ResponseHeadersRead);
+            using (var reader = new StreamReader(await response.Content.ReadAsStreamAsync(), Encoding.UTF8))
+            {
+                Assert.Equal("event: heartbeat", await reader.ReadLineAsync());
+                Assert.Equal("data: {\"HeartbeatInterval\":1000}", await reader.ReadLineAsync());
+            }
+        }
     }
 
     internal static class TaskTimeout

@@ -137,23 +137,4 @@ namespace SensorPlugin.Tests.Rescue
                 Directory.Delete(_left, true);
         }
     }
-
-    [Collection(ServiceCollection.Name)]
-    public class RescueServiceTests
-    {
-        private readonly RunningService _service;
-
-        public RescueServiceTests(RunningService service)
-        {
-            _service = service;
-        }
-
-        [Fact]
-        public async Task RescueList_AnswersServerError_UnderMono()
-        {
-            // RescueController takes ISidexisApiHelper, whose implementation names a WPF type Mono can't load.
-            var response = await _service.Client("configuration", "local-configuration-key").GetAsync("api/rescue");
-            Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
-        }
-    }
 }

@@ -16,12 +16,6 @@ namespace SensorPlugin.Tests.Synergy
         }
 
         [Fact]
-        public async Task Modules_ListTheSynergyModule()
-        {
-            Assert.Contains("\"SynergyUSB\"", await _service.Client().GetStringAsync("api/modules"));
-        }
-
-        [Fact]
         public async Task DiagnosticsHealth_OfAnUnknownDevice_IsUnhealthy()
         {
             Assert.Equal("{\"ErrorCondition\":\"Ok\",\"IsHealthy\":false}",

@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Creates the test certificates of the imaging host stand-in and of the plugin, and installs the plugin's into
-# Mono's X509 store of the user that runs it (CurrentUser). Idempotent: an existing, unexpired set is kept and
-# installed again; a missing or expiring set is made anew and replaces the old one in the store.
+# Mono's X509 store of the user that runs it (CurrentUser). Idempotent: an existing, unexpired set of full keys (see
+# full_key) is kept and installed again; a missing or expiring set, or one with another key, is made anew and
+# replaces the old one in the store.
 #
 #   scripts/make-certificates.sh [DIR]      DIR defaults to $SENSORPLUGIN_CERTS or ~/.sensorplugin-certs
 #
@@ -23,12 +24,25 @@ NAMES="root intermediate imaging-host intraoral-sensors identity ssl-host untrus
 mkdir -p "$DIR"
 cd "$DIR"
 
+# bytes KEY FIELD: the length in bytes of FIELD (modulus, privateExponent) of the RSA key KEY.
+bytes() {
+  openssl rsa -in "$1" -text -noout 2>/dev/null |
+    awk -v name="$2:" '$0 == name {f=1; next} /^[^ ]/ {f=0} f {gsub(/[ :]/, ""); s = s $0} END {sub(/^00/, "", s); print length(s) / 2}'
+}
+
+# full_key KEY: the key's private exponent is as long as its modulus. Mono pads a shorter one with a zero byte when it
+# hands its store's key to its x86_64 TLS provider (btls), which refuses that as DER: the certificate comes out
+# without its key. Keys are made again until they are full, and a set with another key is not current.
+full_key() {
+  [ "$(bytes "$1" privateExponent)" = "$(bytes "$1" modulus)" ]
+}
+
 # issue NAME SUBJECT ISSUER [EXTENSIONS]: key and certificate NAME.key/NAME.crt, self-signed when ISSUER is NAME.
 # Without EXTENSIONS the certificate has none (X.509 v1): Mono's HttpClientHandler offers a client certificate
 # only when its application-policy filter passes it, which it does only for certificates without extensions.
 issue() {
   local extensions=()
-  openssl req -new -newkey rsa:2048 -nodes -keyout "$1.key" -subj "$2" -out "$1.csr" 2>/dev/null
+  until openssl req -new -newkey rsa:2048 -nodes -keyout "$1.key" -subj "$2" -out "$1.csr" 2>/dev/null && full_key "$1.key"; do :; done
   if [ -n "${4:-}" ]; then
     printf '%b\nsubjectKeyIdentifier=hash\n' "$4" > "$1.ext"
     [ "$3" = "$1" ] || printf 'authorityKeyIdentifier=keyid\n' >> "$1.ext"
@@ -55,7 +69,7 @@ p12() {
 fresh=1
 [ -f test-client-untrusted.pem ] || fresh=0
 for name in $NAMES; do
-  [ -f "$name.crt" ] && openssl x509 -checkend 2592000 -noout -in "$name.crt" >/dev/null || fresh=0
+  [ -f "$name.crt" ] && openssl x509 -checkend 2592000 -noout -in "$name.crt" >/dev/null && full_key "$name.key" || fresh=0
 done
 
 if [ "$fresh" = 0 ]; then

@@ -12,8 +12,10 @@ using Owin;
 using Unity;
 using Evvovik.Melretra.SidexisPlugin.Contracts.DeviceRegistration;
 using Evvovik.Melretra.SidexisPlugin.Contracts.PackageManagement;
+using Evvovik.Melretra.SidexisPlugin.Contracts.Sidexis;
 using Evvovik.Melretra.SidexisPlugin.WebApiService.App_Start;
 using Evvovik.Melretra.SidexisPlugin.WebApiService.Kestrel;
+using Evvovik.Melretra.SidexisPlugin.WebApiService.Services;
 
 namespace Evvovik.Melretra.SidexisPlugin.WebApiService
 {
@@ -60,6 +62,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService
         webHost?.Dispose();
         ModuleLoader.UninitializeModules();
         WebApiConfig.Unregister();
+        (UnityConfig.Container.Resolve<IDeviceRegistrar>() as DeviceRegistrar)?.Unregistration.Wait();
       }
 
       UnityWebApiActivator.Shutdown();
@@ -67,12 +70,14 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService
 
     /// <summary>
     /// Registers the device with Sidexis and uploads the packages it lacks; the device is unregistered when
-    /// Unregister disposes the device manager.
+    /// Unregister disposes the device manager. The session manager comes first: sessions left from an earlier run
+    /// put the device in the rescue state.
     /// </summary>
     private static void RegisterWithSidexis()
     {
       try
       {
+        UnityConfig.Container.Resolve<ISidexisSessionManager>();
         UnityConfig.Container.Resolve<IDeviceRegistrar>().RegisterOrUpdateDevice(DeviceState.available).Wait();
         UnityConfig.Container.Resolve<IPackageManager>().UploadPackages().Wait();
       }

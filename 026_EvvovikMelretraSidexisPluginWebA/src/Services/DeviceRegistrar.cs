@@ -50,12 +50,23 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
       return Register(deviceState);
     }
 
-    public async Task UnregisterDevice()
+    /// <summary>
+    /// The unregistration last started; the stop waits for it, so that it reaches Sidexis before the process ends.
+    /// </summary>
+    public Task Unregistration { get; private set; } = Task.CompletedTask;
+
+    public Task UnregisterDevice()
+    {
+      return Unregistration = Unregister();
+    }
+
+    private async Task Unregister()
     {
       DeviceState = DeviceState.unavailable;
-      var sidexisApi = _sidexisApiFactory.CreateSidexisApiHelper();
+      ISidexisApiHelper sidexisApi = null;
       try
       {
+        sidexisApi = _sidexisApiFactory.CreateSidexisApiHelper();
         await sidexisApi.UnregisterDevice(_pelrelinAssetProvider.DeviceRegistrationSecret.DeviceCredentials.DeviceSerialNo);
       }
       catch (Exception e)
@@ -90,6 +101,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
           CurrentDeviceState = deviceState,
           AcceptedTakeTypes = new[] { ClassicTakeType.XrayIntraoral },
           SupportedScanModes = new[] { ScanMode.Standard },
+          UserDefinedInformation = new UserDefinedInformation[0],
           AcquisitionViewUrl = _webHostMapper.AcquisitionUrl,
           SettingsViewUrl = _webHostMapper.ConfigUrl,
           AuthenticationUrl = SidexisAuthUrl,

@@ -6,13 +6,17 @@ using System.Web.Http;
 using log4net;
 using log4net.Config;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.Owin;
+using Microsoft.Owin.FileSystems;
 using Microsoft.Owin.Host.HttpListener;
 using Microsoft.Owin.Hosting;
+using Microsoft.Owin.StaticFiles;
 using Owin;
 using Unity;
 using Evvovik.Melretra.SidexisPlugin.Contracts.DeviceRegistration;
 using Evvovik.Melretra.SidexisPlugin.Contracts.PackageManagement;
 using Evvovik.Melretra.SidexisPlugin.Contracts.Sidexis;
+using Evvovik.Melretra.SidexisPlugin.Contracts.WebHosting;
 using Evvovik.Melretra.SidexisPlugin.WebApiService.App_Start;
 using Evvovik.Melretra.SidexisPlugin.WebApiService.Kestrel;
 using Evvovik.Melretra.SidexisPlugin.WebApiService.Services;
@@ -39,6 +43,12 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService
         var server = (OwinHttpListener)app.Properties[typeof(OwinHttpListener).FullName];
         UnityConfig.Container.RegisterInstance(server.Listener);
         WebApiConfig.Register(config);
+        // The site's own files (device icons, media), as IIS served them from the folder the mapper maps.
+        app.UseStaticFiles(new StaticFileOptions
+        {
+          RequestPath = new PathString("/web"),
+          FileSystem = new PhysicalFileSystem(UnityConfig.Container.Resolve<IWebHostMapper>().MapUrlToPhysicalPath("/web/"))
+        });
         app.UseWebApi(config);
       }))
       {

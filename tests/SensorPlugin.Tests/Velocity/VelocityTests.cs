@@ -84,6 +84,17 @@ namespace SensorPlugin.Tests.Velocity
         }
 
         [Fact]
+        public async Task DeviceIcon_IsServedFromTheWebFolder_AndAMissingFileIsNotFound()
+        {
+            var device = JObject.Parse(await _client.GetStringAsync("api/modules/Velocity/devices/" + _service.DeviceId));
+            var icon = await _client.GetAsync((string)device["IconUrl"]);
+            Assert.Equal(HttpStatusCode.OK, icon.StatusCode);
+            Assert.Equal("image/png", icon.Content.Headers.ContentType.MediaType);
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, (await icon.Content.ReadAsByteArrayAsync()).Take(4));
+            Assert.Equal(HttpStatusCode.NotFound, (await _client.GetAsync("web/resources/Velocity/icons/missing.png")).StatusCode);
+        }
+
+        [Fact]
         public async Task ModalityApi_ListsTheDevice_AsReady()
         {
             var devices = JArray.Parse(await _client.GetStringAsync(ModalityApi));

@@ -1422,6 +1422,9 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
         case (int)VelocityState.Busy:
           ImageStatus = ImageStatus.Busy;
           break;
+        case Constants.STATUS_STATE_DATA_READY:
+          ImageStatus = ImageStatus.ImageAvailable;
+          break;
         default: //Includes Unknown state
           ImageStatus = ImageStatus.NoHardware;
           break;

@@ -26,15 +26,16 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice.Contracts.Model
         ReadyForExposure = 15,
         Exposing = 16,
 
-        // The acquisition states WiFiDevice maps to the host's ImageStatus; ready to expose is the
-        // unit's ready for exposure.
-        WaitingForImage = 17,
+        // The acquisition states WiFiDevice maps to the host's ImageStatus; those the unit also reports are
+        // its states of the same meaning: waiting for an image, ready for exposure, the finished exposure
+        // (image available) and the image's transfer.
+        WaitingForImage = Waiting,
         Aborted = 18,
         ReadyToExpose = ReadyForExposure,
         WaitingForReadyToExpose = 20,
         WaitingForAbort = 21,
-        ExposingFinished = 22,
-        ReadingImage = 23,
+        ExposingFinished = ImageAvailable,
+        ReadingImage = DataTransfer,
         ReadingFinished = 24,
         DataReadFinished = 25,
     }

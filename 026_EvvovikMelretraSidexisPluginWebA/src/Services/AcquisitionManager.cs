@@ -343,7 +343,8 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
             session.Status.State = ToAcquisitionState(imageStatus);
             session.PushStatus();
 
-            if (imageStatus != ImageStatus.ImageAvailable)
+            // The WiFi device reports its finished exposure as Exposed.
+            if (imageStatus != ImageStatus.ImageAvailable && imageStatus != ImageStatus.Exposed)
             {
                 return;
             }
@@ -368,19 +369,28 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
                 case ImageStatus.Clear:
                     return AcquisitionStatus.AcquisitionState.Setup;
                 case ImageStatus.OperationReady:
+                case ImageStatus.Capturing:
                     return AcquisitionStatus.AcquisitionState.Active;
                 case ImageStatus.Ready:
                 case ImageStatus.StartDetection:
                     return AcquisitionStatus.AcquisitionState.Ready;
                 case ImageStatus.Triggering:
                 case ImageStatus.Integrate:
+                case ImageStatus.Exposing:
                     return AcquisitionStatus.AcquisitionState.Exposing;
                 case ImageStatus.ImageAvailable:
+                case ImageStatus.Exposed:
                     return AcquisitionStatus.AcquisitionState.Exposed;
                 case ImageStatus.Processing:
                     return AcquisitionStatus.AcquisitionState.Sampling;
                 case ImageStatus.ReadImage:
+                case ImageStatus.Reading:
                     return AcquisitionStatus.AcquisitionState.Reading;
+                case ImageStatus.Read:
+                    return AcquisitionStatus.AcquisitionState.Readed;
+                case ImageStatus.Ok:
+                case ImageStatus.Aborted:
+                    return AcquisitionStatus.AcquisitionState.Idle;
                 case ImageStatus.NotReady:
                 case ImageStatus.LowBattery:
                 case ImageStatus.DataNotValid:

@@ -33,11 +33,11 @@ namespace CyUSB
         internal const int BulkPacketSize = 1024;
         internal const int StatusPacketSize = 64;
 
-        // States numbered in the order VelocityDevice.UpdateImageStatus lists them: Disabled 0, Idle 1, Enabled 2,
-        // Running 3 (ExposureError 4 and Busy 5 are never reached here).
-        private const byte StateIdle = 1;
-        private const byte StateEnabled = 2;
-        private const byte StateRunning = 3;
+        // The protocol's state codes: initializing 2 (VelocityState.Idle), not ready 3 (Enabled), ready 4 (Running);
+        // uninitialized 0, acquiring 5, data ready 6 and error 7 are never reached here.
+        private const byte StateIdle = 2;
+        private const byte StateEnabled = 3;
+        private const byte StateRunning = 4;
 
         private const byte ResultRefused = 0x01;
         private const byte VendorResetDevice = 0xE0;

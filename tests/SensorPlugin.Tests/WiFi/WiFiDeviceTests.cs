@@ -63,11 +63,14 @@ namespace SensorPlugin.Tests.WiFi
         private async Task<string> GetString(string path) => JsonConvert.DeserializeObject<string>(await _client.GetStringAsync(Route(path)));
 
         [Fact]
-        public async Task Unit_IsADeviceOfTheModalityApi()
+        public async Task Unit_IsADeviceOfTheModalityApi_WithItsIcon()
         {
             var device = JObject.Parse(await _client.GetStringAsync($"api/pelrelin/modality/v1/devices/{_fixture.DeviceId}"));
             Assert.Equal("PAT-0001", (string)device["SerialNumber"]);
             Assert.True((bool)device["HasSensor"]);
+            var icon = await _client.GetAsync((string)device["IconUrl"]);
+            Assert.Equal("image/png", icon.Content.Headers.ContentType.MediaType);
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, (await icon.Content.ReadAsByteArrayAsync()).Take(4));
         }
 
         [Fact]

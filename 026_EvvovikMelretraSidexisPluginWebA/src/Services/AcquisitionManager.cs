@@ -340,11 +340,12 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
         private void OnImageStatusChanged(AcquisitionSession session, ImageStatus imageStatus)
         {
             session.Status.Ready = imageStatus == ImageStatus.Ready || imageStatus == ImageStatus.StartDetection;
-            session.Status.State = ToAcquisitionState(imageStatus);
+            var state = ToAcquisitionState(imageStatus);
+            session.Status.State = state;
             session.PushStatus();
 
-            // The WiFi device reports its finished exposure as Exposed.
-            if (imageStatus != ImageStatus.ImageAvailable && imageStatus != ImageStatus.Exposed)
+            // A finished exposure (ImageAvailable, or the WiFi device's Exposed) is read.
+            if (state != AcquisitionStatus.AcquisitionState.Exposed)
             {
                 return;
             }

@@ -128,6 +128,10 @@ namespace SYRAVIO.Comm
                 {
                     nResult = 1;
                 }
+                else
+                {
+                    return nResult;
+                }
                 for (int i = 1; i < dwAmount; i++)
                 {
                     chTemp = pBuffer[i];

@@ -182,7 +182,10 @@ namespace LorsaTra.Sidexis.NodeAuthentication.Client
 
                 X509Certificate2 chainRootCertificate = certificateValidationChain.ChainElements[certificateValidationChain.ChainElements.Count - 1].Certificate;
                 isValidCertificate = isValidCertificate && pinnedCertificates.Any(pinnedCertificate => pinnedCertificate.RawData.SequenceEqual(chainRootCertificate.RawData));
-                _isValidCertificate = isValidCertificate;
+                if (isValidCertificate)
+                {
+                    _isValidCertificate = true;
+                }
                 return isValidCertificate;
             }
         }
@@ -233,6 +236,15 @@ namespace LorsaTra.Sidexis.NodeAuthentication.Client
                             return refreshResult;
                         }
                     }
+                    else
+                    {
+                        HttpResponseMessage authenticationResult = await TryAuthenticateClientAsync(cancellationToken)
+                            .ConfigureAwait(continueOnCapturedContext: false);
+                        if (authenticationResult.IsSuccessStatusCode == false)
+                        {
+                            return authenticationResult;
+                        }
+                    }
                 }
 
                 // Set auth bearer on outgoing request:
@@ -254,6 +266,7 @@ namespace LorsaTra.Sidexis.NodeAuthentication.Client
             if (response.StatusCode == HttpStatusCode.Unauthorized && forceReAuthentication == false &&
                 _securityTokenContainer != null)
             {
+                response.Dispose();
                 return await SendAuthenticatedAsync(request, cancellationToken, forceReAuthentication: true).ConfigureAwait(continueOnCapturedContext: false);
             }
 

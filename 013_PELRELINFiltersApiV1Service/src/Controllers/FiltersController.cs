@@ -40,7 +40,7 @@ namespace PELRELIN.FiltersApi.V1.Service.Controllers
         [Route("{id}/filters/select")]
         public async Task<HttpResponseMessage> Select(string id, [FromBody]SelectFilterImageParam selectFilterImageParam)
         {
-            if (!selectFilterImageParam.EnhancementMode.HasValue)
+            if (selectFilterImageParam == null || !selectFilterImageParam.EnhancementMode.HasValue)
             {
                 return Request.CreateErrorResponse(HttpStatusCode.BadRequest, "Invalid filter parameters");
             }
@@ -85,7 +85,7 @@ namespace PELRELIN.FiltersApi.V1.Service.Controllers
         [Route("{id}/filters/supreme")]
         public async Task<HttpResponseMessage> Supreme(string id, [FromBody]SupremeFilterImageParam supremeFilterImageParam)
         {
-            if (!supremeFilterImageParam.Task.HasValue)
+            if (supremeFilterImageParam == null || !supremeFilterImageParam.Task.HasValue)
             {
                 return Request.CreateErrorResponse(HttpStatusCode.BadRequest, "Invalid filter parameters");
             }
@@ -136,7 +136,7 @@ namespace PELRELIN.FiltersApi.V1.Service.Controllers
         [Route("{id}/filters/ae")]
         public async Task<HttpResponseMessage> Ae(string id, [FromBody]OmegaFilterImageParam omegaFilterImageParam)
         {
-            if (!omegaFilterImageParam.Task.HasValue)
+            if (omegaFilterImageParam == null || !omegaFilterImageParam.Task.HasValue)
             {
                 return Request.CreateErrorResponse(HttpStatusCode.BadRequest, "Invalid filter parameters");
             }

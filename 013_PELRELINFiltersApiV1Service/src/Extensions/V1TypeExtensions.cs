@@ -57,7 +57,7 @@ namespace PELRELIN.FiltersApi.V1.Service.Extensions
         {
             return new ImageInfo
             {
-                AcquisitionInfo = new AcquisitionInfo { Binning = imageInfo.AcquisitionInfo.Binning?.FromV1BinningMode() },
+                AcquisitionInfo = new AcquisitionInfo { Binning = imageInfo.AcquisitionInfo?.Binning?.FromV1BinningMode() },
                 LutInfo = imageInfo.LutInfo.FromV1LutInfo()
             };
         }

@@ -155,7 +155,8 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                 var timeoutString = ConfigurationManager.AppSettings[UsbReadImageTimeoutKey];
                 if (!string.IsNullOrEmpty(timeoutString))
                 {
-                    int.TryParse(timeoutString, out timeoutMs);
+                    int parsedTimeout;
+                    if (int.TryParse(timeoutString, out parsedTimeout)) timeoutMs = parsedTimeout;
                 }
                 return timeoutMs;
             }
@@ -229,10 +230,11 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
 
             _statusCancelEvent?.Set();
 
-            if (_statusThread != null)
+            var statusThread = _statusThread;
+            if (statusThread != null)
             {
-                if (!_statusThread.Join(1000))
-                    _statusThread?.Abort();
+                if (!statusThread.Join(1000))
+                    statusThread.Abort();
 
                 _statusThread = null;
             }
@@ -853,6 +855,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                 ThreadPool.RegisterWaitForSingleObject(_statusCancelEvent, (d, e) => capturedDevice.CancelIO(), null, Timeout.Infinite, true);
 
                 var status = default(USB_STATUS);
+                Task updateChain = Task.FromResult(0);
                 while (true)
                 {
                     // it would be nice to do an interruptable read here.
@@ -867,17 +870,21 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                         }
 
                         var newStatus = status;
-                        Task.Factory.StartNew(() =>
+                        updateChain = updateChain.ContinueWith(t =>
                         {
                             // Check for a Status change and update cache if needed
-                            if (!_status.Equals(newStatus))
+                            bool changed;
+                            lock (_lockStatus)
                             {
-
-                                lock (_lockStatus)
+                                changed = !_status.Equals(newStatus);
+                                if (changed)
                                 {
                                     _status = newStatus;
                                 }
+                            }
 
+                            if (changed)
+                            {
                                 // Note, a change to sensor or state will always trigger an update in status
                                 UpdateImageStatusFromUsbStatus(newStatus);
                             }
@@ -1062,7 +1069,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
 
                         var deviceSize = GetDeviceSize(responseCommandInfo);
 
-                        if ((sldrHeader.Length + 0x20000 <= deviceSize) || (fileStream.Length != sldrHeader.Length))
+                        if ((sldrHeader.Length + 0x20000 <= deviceSize) && (fileStream.Length == sldrHeader.Length))
                         {
                             //
                             // Now Erase the Flash
@@ -1111,12 +1118,19 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                                 }
 
                                 // Wait until the device acknowledges the program request
+                                var programAttempts = 5;
                                 while (true)
                                 {
                                     var programTimeout = 30000;
                                     if (_synergyUsbDevice.ReadPipe(ref response, programTimeout) > 0)
                                     {
                                         break;
+                                    }
+                                    if (--programAttempts <= 0)
+                                    {
+                                        Log.Error("Device did not acknowledge the program request");
+                                        fileStream.Close();
+                                        return false;
                                     }
                                     System.Threading.Thread.Sleep(1000);
                                 }
@@ -1309,7 +1323,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                                 }
                             }
 
-                            if (tries < readAttempts)
+                            if (tries <= readAttempts)
                             {
                                 var gcResponse = GCHandle.Alloc(response, GCHandleType.Pinned);
                                 responseCommandInfo =

@@ -48,6 +48,8 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
         {
             _deviceNotifier.DeviceAdded += Notifier_DeviceAdded;
             _deviceNotifier.DeviceRemoved += Notifier_DeviceRemoved;
+            _powerNotificationProvider.PowerEventReceived -= PowerEventReceived;
+            _powerNotificationProvider.PowerEventReceived += PowerEventReceived;
 
             _deviceNotifier.EnableNotifier(true);
 
@@ -60,6 +62,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
 
         public void Stop()
         {
+            _powerNotificationProvider.PowerEventReceived -= PowerEventReceived;
             if (_deviceNotifier != null)
             {
                 _deviceNotifier.EnableNotifier(false);

@@ -77,14 +77,15 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
         {
             if (_disposed) return;
 
+            var device = SynergyDevice;
             if (disposing)
             {
                 Detach();
             }
 
-            if (SynergyDevice is IDisposable)
+            if (device is IDisposable)
             {
-                ((IDisposable)SynergyDevice).Dispose();
+                ((IDisposable)device).Dispose();
             }
             _disposed = true;
         }
@@ -303,10 +304,16 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
 
                 SynergyDevice.ReadTimeout = timeoutMs;
 
-                byte[] imageBuffer = SynergyDevice.ReadImage(size);
-
-                // restore timeout
-                SynergyDevice.ReadTimeout = origTimeout;
+                byte[] imageBuffer;
+                try
+                {
+                    imageBuffer = SynergyDevice.ReadImage(size);
+                }
+                finally
+                {
+                    // restore timeout
+                    SynergyDevice.ReadTimeout = origTimeout;
+                }
 
                 // Create image from data
                 var bm = BitmapSource.Create(height, width, 96, 96, PixelFormats.Gray16, null, imageBuffer, height * 2);
@@ -495,6 +502,16 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
 
                 foreach (var devicePackage in devicePackages)
                 {
+                    if (string.IsNullOrEmpty(targetId) &&
+                        (devicePackage.Id == DEVICE_PACKAGE_ID_SENSOR_G1 || devicePackage.Id == DEVICE_PACKAGE_ID_SENSOR_G2))
+                    {
+                        var sensorGeneration = SynergyDevice?.GetSensorInfo()?.Permanent.SensorGeneration;
+                        if ((devicePackage.Id == DEVICE_PACKAGE_ID_SENSOR_G1 && sensorGeneration != SensorGeneration.Gen1) ||
+                            (devicePackage.Id == DEVICE_PACKAGE_ID_SENSOR_G2 && sensorGeneration != SensorGeneration.Gen2))
+                        {
+                            continue;
+                        }
+                    }
                     deviceUpdateResult = UpgradePackage(devicePackage, firmwareFolder);
                     if (!deviceUpdateResult)
                     {
@@ -831,6 +848,8 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
             var idData = SynergyDevice.GetSensorInfo();
             if (idData == null)
             {
+                SynergyDevice.SetSensorParams(savedParams);
+                Uninitialize();
                 return false;
             }
 
@@ -937,7 +956,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                     return false;
                 }
 
-                if (imageBuffer[(row * width * 2) + ((width * 2) - 1)] != 0x6E && imageBuffer[(row * width * 2) + (width * 2) - 2] != 0x40)
+                if (imageBuffer[(row * width * 2) + ((width * 2) - 1)] != 0x6E || imageBuffer[(row * width * 2) + (width * 2) - 2] != 0x40)
                 {
                     return false;
                 }
@@ -1097,6 +1116,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
             if (deviceUpgrader == null)
             {
                 Log.Error("ResetDevice error - Cannot obtain ISynergyDeviceUpgrade interface");
+                deviceNotifier.EnableNotifier(false);
                 return;
             }
 
@@ -1128,6 +1148,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
             {
                 System.Threading.Thread.Sleep(new TimeSpan(0, 0, 0, 0, 2500));
             }
+            deviceNotifier.EnableNotifier(false);
             Log.Info("Device was reset and has returned.");
             System.Threading.Thread.Sleep(new TimeSpan(0, 0, 0, 0, 12 * 1000));
             Log.Info("Device is ready");

@@ -21,7 +21,7 @@ namespace VelnoLin.Fundamentals.UI.Controls
             new PropertyMetadata(string.Empty, HandleWatermarkChanged));
 
         private DatePickerTextBox _datePickerTextBox;
-        private object _defaultContent = string.Empty;
+        private object _defaultContent = null;
 
         public CustomDatePicker()
         {
@@ -121,8 +121,8 @@ namespace VelnoLin.Fundamentals.UI.Controls
                 return;
             }
 
-            // _defaultContent starts as an empty string, so this capture only runs if it was set
-            // to null; a blank Watermark then restores that empty string.
+            // _defaultContent starts as null, so the template's content is captured on the first
+            // run; a blank Watermark then restores that content.
             if (_defaultContent == null)
             {
                 _defaultContent = element.Content;
@@ -195,7 +195,7 @@ namespace VelnoLin.Fundamentals.UI.Controls
                 if (firstIndex < secondIndex)
                 {
                     outputText = outputText.Insert(4, seperator);
-                    outputText = outputText.Insert(6, seperator);
+                    outputText = outputText.Insert(7, seperator);
                 }
                 else if (firstIndex < thirdIndex)
                 {

@@ -57,9 +57,12 @@ namespace VelnoLin.Fundamentals.UI.Controls
             newWidth = Math.Max(newWidth, MinWidth);
 
             // Assigns only on change so no extra width change notifications are raised.
-            if (Column != null && Column.Width != newWidth)
+            if (Column != null)
             {
-                Column.Width = newWidth;
+                if (Column.Width != newWidth)
+                {
+                    Column.Width = newWidth;
+                }
             }
             else if (Width != newWidth)
             {

@@ -89,6 +89,11 @@ namespace VelnoLin.Fundamentals.UI.Controls {
             isCaptured = false;
         }
 
+        protected override void OnLostMouseCapture(MouseEventArgs e) {
+            base.OnLostMouseCapture(e);
+            isCaptured = false;
+        }
+
         protected override void OnMouseMove(MouseEventArgs e) {
             e.Handled = true;
 
@@ -154,10 +159,12 @@ namespace VelnoLin.Fundamentals.UI.Controls {
         private static void OnMinValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs args) {
             d.CoerceValue(MaxValueProperty);
             d.CoerceValue(ValueProperty);
+            UpdateDisplayValue(d);
         }
 
         private static void OnMaxValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs args) {
             d.CoerceValue(ValueProperty);
+            UpdateDisplayValue(d);
         }
 
         private static void OnStringFormatChanged(DependencyObject d, DependencyPropertyChangedEventArgs args) {

@@ -143,11 +143,11 @@ namespace VelnoLin.Fundamentals.UI.Controls {
             // a range, every Value and every parsable text is clamped to that single value.
             MinimumProperty = DependencyProperty.Register(
                 "Minimum", typeof(T), typeof(NumericUpDownBase<T>),
-                new PropertyMetadata(default(T)));
+                new PropertyMetadata(default(T), HandleRangeChanged));
 
             MaximumProperty = DependencyProperty.Register(
                 "Maximum", typeof(T), typeof(NumericUpDownBase<T>),
-                new PropertyMetadata(default(T)));
+                new PropertyMetadata(default(T), HandleRangeChanged));
 
             OrientationProperty = DependencyProperty.Register(
                 "Orientation", typeof(Orientation), typeof(NumericUpDownBase<T>),
@@ -386,6 +386,11 @@ namespace VelnoLin.Fundamentals.UI.Controls {
             return basevalue;
         }
 
+        private static void HandleRangeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
+            d.CoerceValue(ValueProperty);
+            d.CoerceValue(DisplayValueProperty);
+        }
+
         private static void HandleValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
             NumericUpDownBase<T> upDown = d as NumericUpDownBase<T>;
 
@@ -445,10 +450,11 @@ namespace VelnoLin.Fundamentals.UI.Controls {
                 return;
             }
 
-            // Builds the text as it would read after this input by inserting it at the caret. The
+            // Builds the text as it would read after this input by replacing the selection with it. The
             // input is blocked when that text fails TryParse, so a character that leaves the text
             // unparsable never reaches the box.
-            string text = _textBox.Text.Insert(_textBox.SelectionStart, compositionArgs.Text);
+            string text = _textBox.Text.Remove(_textBox.SelectionStart, _textBox.SelectionLength)
+                .Insert(_textBox.SelectionStart, compositionArgs.Text);
 
             // Ignore minus sign
             if (text?.Trim() == "-") {

@@ -58,7 +58,7 @@ namespace VelnoLin.Fundamentals.UI.Controls.Odontogram
         public static readonly DependencyProperty SelectedRegionsProperty =
             DependencyProperty.Register("SelectedRegions",
                 typeof(ObservableCollection<OdontogramAnatomicRegion>),
-                typeof(Odontogram), new PropertyMetadata(new ObservableCollection<OdontogramAnatomicRegion>(), OnSelectedRegionsChanged));
+                typeof(Odontogram), new PropertyMetadata(null, OnSelectedRegionsChanged));
 
 
         /// <summary>
@@ -128,6 +128,8 @@ namespace VelnoLin.Fundamentals.UI.Controls.Odontogram
             // Both sync handlers return early unless SelectionMode is Multiple, so this must stay
             // Multiple for SelectedRegions to track the chart.
             SelectionMode = SelectionMode.Multiple;
+            // Each instance gets its own observed collection unless one is bound or assigned.
+            SetCurrentValue(SelectedRegionsProperty, new ObservableCollection<OdontogramAnatomicRegion>());
             // Builds the initial ItemsSource from the default IsMixedDention value, before any
             // region sets are bound.
             UpdateAnatomicRegionsData(true);
@@ -223,7 +225,7 @@ namespace VelnoLin.Fundamentals.UI.Controls.Odontogram
             // matching regions from SelectedRegions. The second Clear also drops regions that are
             // not among the current Items.
             SelectedItems.Clear();
-            SelectedRegions.Clear();
+            SelectedRegions?.Clear();
         }
 
         /// <summary>
@@ -236,7 +238,7 @@ namespace VelnoLin.Fundamentals.UI.Controls.Odontogram
 
             // Changes made by the reverse sync or by an ItemsSource swap must not be written back
             // into SelectedRegions.
-            if (SelectionMode != SelectionMode.Multiple || _isSynchronizingSelection)
+            if (SelectionMode != SelectionMode.Multiple || _isSynchronizingSelection || SelectedRegions == null)
             {
                 return;
             }
@@ -309,7 +311,7 @@ namespace VelnoLin.Fundamentals.UI.Controls.Odontogram
                 var previousIsMixedDention = IsMixedDention;
 
                 // An empty selection always yields the permanent dentition.
-                IsMixedDention = SelectedRegions.Any() && SelectedRegions.All(anatomicRegion =>
+                IsMixedDention = SelectedRegions != null && SelectedRegions.Any() && SelectedRegions.All(anatomicRegion =>
                                      _mixedDentitionAnatomicRegionNames.Contains(anatomicRegion.LogicalName));
 
                 // If IsMixedDention changed, its property callback has already refreshed

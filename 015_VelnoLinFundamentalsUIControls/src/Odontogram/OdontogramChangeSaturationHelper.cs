@@ -112,7 +112,7 @@ namespace VelnoLin.Fundamentals.UI.Controls.Odontogram
             {
                 // Parsing uses the invariant culture. "0.75" parses, while "0,75" fails and falls
                 // back to the default.
-                if (!double.TryParse(configuration.Get("SaturationSelectedItem"), NumberStyles.Any,
+                if (!double.TryParse(configuration.Get("SaturationSelectedItem"), NumberStyles.Any & ~NumberStyles.AllowThousands,
                     CultureInfo.InvariantCulture, out saturation))
                 {
                     saturation = 1.0;
@@ -127,7 +127,7 @@ namespace VelnoLin.Fundamentals.UI.Controls.Odontogram
             var configuration = GetOdontogramConfiguration(element);
             if (configuration != null)
             {
-                if (!double.TryParse(configuration.Get("SaturationUnselectedItem"), NumberStyles.Any,
+                if (!double.TryParse(configuration.Get("SaturationUnselectedItem"), NumberStyles.Any & ~NumberStyles.AllowThousands,
                     CultureInfo.InvariantCulture, out saturation))
                 {
                     saturation = 0.4;

@@ -73,6 +73,7 @@ namespace VelnoLin.Fundamentals.UI.Controls {
             CheckPathExists = dlg.CheckPathExists;
             ShowReadOnly = dlg.ShowReadOnly;
             ValidateNames = dlg.ValidateNames;
+            AddExtension = dlg.AddExtension;
 
             // Application.Current must exist when the control is constructed, because its main
             // window becomes the default owner.
@@ -89,6 +90,7 @@ namespace VelnoLin.Fundamentals.UI.Controls {
         public void Launch(Action<bool?> onReady) {
             _onReady = onReady;
             // Subscribing here and unsubscribing in the tick handler ties one tick to one Launch.
+            _loadTimer.Tick -= _loadTimer_Tick;
             _loadTimer.Tick += _loadTimer_Tick;
             _loadTimer.Start();
         }
@@ -116,6 +118,7 @@ namespace VelnoLin.Fundamentals.UI.Controls {
             dlg.CheckPathExists = CheckPathExists;
             dlg.ShowReadOnly = ShowReadOnly;
             dlg.ValidateNames = ValidateNames;
+            dlg.AddExtension = AddExtension;
 
             bool? result = null;
 

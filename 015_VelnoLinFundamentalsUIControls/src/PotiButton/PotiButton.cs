@@ -566,6 +566,10 @@ namespace VelnoLin.Fundamentals.UI.Controls.PotiButton
             // vector from center of the control to the clicked point 
             // the coordinate origin is the upper left button corner
             var vectorCenterToClickPoint = new Vector(myClickPoint.X - element.ActualWidth/2, myClickPoint.Y - element.ActualHeight/2);
+            if (vectorCenterToClickPoint.LengthSquared == 0)
+            {
+                return;
+            }
             // The angle comes out in degrees, clockwise from 12 o'clock and from 0 to 360, with
             // screen y growing downwards. For example, a click up and to the right at 45° gives a
             // unit vector x of about 0.707, an acos of 45°, and 90 - 45 = 45.
@@ -593,7 +597,7 @@ namespace VelnoLin.Fundamentals.UI.Controls.PotiButton
                 angle = Math.Acos(vectorCenterToClickPoint.X);
                 angle = 90 + angle * 180 / Math.PI;
             }
-            else if (myClickPoint.X < element.ActualWidth / 2 && myClickPoint.Y < element.ActualHeight / 2)
+            else if (myClickPoint.X < element.ActualWidth / 2 && myClickPoint.Y <= element.ActualHeight / 2)
             {
                 // upper left quadrant (top 9 o clock)
                 angle = Math.Acos(vectorCenterToClickPoint.X) - (0.5 * Math.PI);
@@ -638,6 +642,7 @@ namespace VelnoLin.Fundamentals.UI.Controls.PotiButton
             if (Math.Abs(Maximum - Minimum) < 0.000001)
             {
                 DisplayValue = 0.0.ToString(DisplayStringFormat);
+                return;
             }
             double newValue;
             // In percentage mode the helper's display value for Value relative to DefaultValue is

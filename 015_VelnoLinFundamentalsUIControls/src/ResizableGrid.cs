@@ -79,13 +79,13 @@ namespace VelnoLin.Fundamentals.UI.Controls
                 var autoColumns = base.ColumnDefinitions.Where(columnDef => columnDef.Width.IsStar).ToList();
                 for (var i = 0; i < autoColumns.Count; i++)
                 {
-                    autoColumns[i].Width = new GridLength(autoColumns[i].ActualWidth + i, GridUnitType.Star);
+                    autoColumns[i].Width = new GridLength(autoColumns[i].ActualWidth, GridUnitType.Star);
                 }
 
                 var autoRows = base.RowDefinitions.Where(rowDef => rowDef.Height.IsStar).ToList();
                 for (var i = 0; i < autoRows.Count; i++)
                 {
-                    autoRows[i].Height = new GridLength(autoRows[i].ActualHeight + i, GridUnitType.Star);
+                    autoRows[i].Height = new GridLength(autoRows[i].ActualHeight, GridUnitType.Star);
                 }
             }));
         }

@@ -246,8 +246,8 @@ namespace VelnoLin.Fundamentals.UI.Controls
         /// <value>The hour.</value>
         public int? Hour
         {
-            // In 12-hour mode this is a 1 to 12 value read together with the AM/PM flags; after
-            // Time changes outside the handlers it holds Time's 0 to 23 hour count instead.
+            // In 12-hour mode this is a 1 to 12 value read together with the AM/PM flags; in
+            // 24-hour mode it holds Time's 0 to 23 hour count.
             get => (int?) GetValue(HourProperty);
             set => SetValue(HourProperty, value);
         }
@@ -299,10 +299,17 @@ namespace VelnoLin.Fundamentals.UI.Controls
                     return;
                 }
 
-                // Hour receives TimeSpan.Hours, which runs from 0 to 23 even in 12-hour mode, e.g.
-                // 14:30 gives Hour 14 and Minute 30; the coerced maximum of 24:00 gives Hours 0
-                // because the whole day moves into Days.
-                Hour = Time.Value.Hours;
+                // Hour receives TimeSpan.Hours, which runs from 0 to 23, mapped onto the 12-hour
+                // dial with the AM/PM flags in 12-hour mode, e.g. 14:30 gives Hour 2, PM and
+                // Minute 30; the coerced maximum of 24:00 gives Hours 0 because the whole day
+                // moves into Days.
+                Hour = IsTwentyFourHours ? Time.Value.Hours : (Time.Value.Hours % 12 == 0 ? 12 : Time.Value.Hours % 12);
+                if (!IsTwentyFourHours)
+                {
+                    IsAmDesignator = Time.Value.Hours < 12;
+                    IsPmDesignator = !IsAmDesignator;
+                }
+
                 Minute = Time.Value.Minutes;
                 BuildDisplayTime();
             }
@@ -482,7 +489,7 @@ namespace VelnoLin.Fundamentals.UI.Controls
                     {
                         Hour = newTime.Hour;
                         Minute = newTime.Minute;
-                        IsAmDesignator = newTime.Hour <= 12;
+                        IsAmDesignator = newTime.Hour < 12;
                         IsPmDesignator = !IsAmDesignator;
                     }
                     else

@@ -28,7 +28,7 @@ namespace VelnoLin.Fundamentals.UI.Controls
         /// <summary>
         /// Defaults to true, so children are made equal in size unless this is turned off.
         /// </summary>
-        public static readonly DependencyProperty UniformSizeOnProperty = DependencyProperty.Register("UniformSizeOn", typeof(bool), typeof(UniformStackPanel), new UIPropertyMetadata(true));
+        public static readonly DependencyProperty UniformSizeOnProperty = DependencyProperty.Register("UniformSizeOn", typeof(bool), typeof(UniformStackPanel), new UIPropertyMetadata(true, UniformSizeOnPropertyChanged));
 
         /// <summary>
         /// Off by default; turning it on requests a redraw.
@@ -209,12 +209,36 @@ namespace VelnoLin.Fundamentals.UI.Controls
         [SuppressMessage("Microsoft.Usage", "CA1806:DoNotIgnoreMethodResults", MessageId = "System.Windows.DependencyObject.GetValue(System.Windows.DependencyProperty)", Justification = "Style Cop rules")]
         private static void ShowOnlyFullChildPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            // Only a change to true triggers a redraw; turning the option off requests nothing
-            // here.
+            // A change to true triggers a redraw; turning the option off clears the visibility
+            // set by arrange and requests a new layout.
             if ((bool)e.NewValue)
             {
                 ((UniformStackPanel)(object)d).InvalidateVisual();
             }
+            else
+            {
+                var panel = (UniformStackPanel)(object)d;
+                foreach (UIElement element in panel.Children)
+                {
+                    element.ClearValue(VisibilityProperty);
+                }
+
+                panel.InvalidateMeasure();
+            }
+        }
+
+        private static void UniformSizeOnPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var panel = (UniformStackPanel)d;
+            if (!(bool)e.NewValue)
+            {
+                foreach (UIElement child in panel.Children)
+                {
+                    child.ClearValue(panel.Orientation == Orientation.Horizontal ? WidthProperty : HeightProperty);
+                }
+            }
+
+            panel.InvalidateMeasure();
         }
 
         private Size SizeToFullChild(Size finalSize)

@@ -264,10 +264,11 @@ namespace VelnoLin.Fundamentals.UI.Controls
                 if (_mustMoveWindowLeft)
                 {
                     // When the left edge is dragged, Left is computed from the saved right edge
-                    // and the window's current ActualWidth, and the width is the saved width minus
+                    // and the new width as the window clamps it to MinWidth and MaxWidth, and the
+                    // width is the saved width minus
                     // how far the pointer moved right, e.g. a saved width of 400 and a 30-pixel
                     // move left gives 430.
-                    _resizeTarget.Left = (_windowDimensions.Left + _windowDimensions.Width) - _resizeTarget.ActualWidth;
+                    _resizeTarget.Left = (_windowDimensions.Left + _windowDimensions.Width) - Math.Min(Math.Max(_windowDimensions.Width - (position.X - _mouseClickOrigin.X), _resizeTarget.MinWidth), _resizeTarget.MaxWidth);
                     // Math.Max keeps the width from going negative when the pointer passes the
                     // opposite edge.
                     _resizeTarget.Width = Math.Max(_windowDimensions.Width - (position.X - _mouseClickOrigin.X), 0);
@@ -284,7 +285,7 @@ namespace VelnoLin.Fundamentals.UI.Controls
             {
                 if (_mustMoveWindowTop)
                 {
-                    _resizeTarget.Top = (_windowDimensions.Top + _windowDimensions.Height) - _resizeTarget.ActualHeight;
+                    _resizeTarget.Top = (_windowDimensions.Top + _windowDimensions.Height) - Math.Min(Math.Max(_windowDimensions.Height - (position.Y - _mouseClickOrigin.Y), _resizeTarget.MinHeight), _resizeTarget.MaxHeight);
                     // Same pattern vertically: dragging the top 20 pixels up from a saved height
                     // of 300 gives 320, with Top following the saved bottom edge; dragging the
                     // bottom adds the downward offset instead.

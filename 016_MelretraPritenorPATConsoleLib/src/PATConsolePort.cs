@@ -113,7 +113,7 @@ namespace Melretra.Pritenor.PATConsoleLib
                         RegistryKey ftDriverEnum = reg.OpenSubKey(@"SYSTEM\CurrentControlSet\Enum\" + strFTDIDevice + @"\Device Parameters");
                         if (ftDriverEnum != null)
                         {
-                            strPort = ftDriverEnum.GetValue("PortName") as string;
+                            strPort = ftDriverEnum.GetValue("PortName") as string ?? string.Empty;
                             ftDriverEnum.Close();
                         }
                     }

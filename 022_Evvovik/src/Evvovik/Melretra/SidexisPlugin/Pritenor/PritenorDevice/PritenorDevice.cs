@@ -762,11 +762,15 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
 
             // GetResponse throws WebException on error status codes, so the null return below is
             // reached only for success codes other than 200.
-            var response = (HttpWebResponse)request.GetResponse();
-            if (response.StatusCode == HttpStatusCode.OK)
+            using (var response = (HttpWebResponse)request.GetResponse())
             {
-                var sreader = new StreamReader(response.GetResponseStream());
-                return sreader.ReadToEnd();
+                if (response.StatusCode == HttpStatusCode.OK)
+                {
+                    using (var sreader = new StreamReader(response.GetResponseStream()))
+                    {
+                        return sreader.ReadToEnd();
+                    }
+                }
             }
 
             return null;

@@ -252,11 +252,17 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
                     if (device2 != null)
                     {
                         _isAutoPairInProgress = true;
-                        var initialized = device2.PritenorDevice.Initialize(true);
-                        Log.DebugFormat("Start autopair with device: {0} and the result: {1}", device.DeviceName,
-                            initialized);
-                        _isAutoPairInProgress = false;
-                        Log.DebugFormat("Autopair complete with result: {0}", initialized);
+                        try
+                        {
+                            var initialized = device2.PritenorDevice.Initialize(true);
+                            Log.DebugFormat("Start autopair with device: {0} and the result: {1}", device.DeviceName,
+                                initialized);
+                            Log.DebugFormat("Autopair complete with result: {0}", initialized);
+                        }
+                        finally
+                        {
+                            _isAutoPairInProgress = false;
+                        }
                     }
                 }
             }

@@ -455,7 +455,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
             readImageResult.SensorInfo = new SensorInfo();
             
             var sensorInfo = GetSensorInfo();
-            if (sensorInfo != null && sensorInfo.Height == 0 && sensorInfo.Width == 0)
+            if (sensorInfo == null || (sensorInfo.Height == 0 && sensorInfo.Width == 0))
             {
                 readImageResult.SensorInfo.SerialNumber = imageTuple.Item2.PermanentInfo.SerialNumberAscii;
                 readImageResult.SensorInfo.Size = (int)imageTuple.Item2.PermanentInfo.SensorSize;
@@ -761,7 +761,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
 
                 try
                 {
-                    var client = new HttpClient();
+                    using var client = new HttpClient();
 
                     var firmwareFile = patDevice.Files.FirstOrDefault()?.Path;
                     if (firmwareFile == null)
@@ -797,7 +797,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
 
                 try
                 {
-                    var client = new HttpClient();
+                    using var client = new HttpClient();
 
                     var fpgaFile = fpgaDevice.Files.FirstOrDefault()?.Path;
 
@@ -853,7 +853,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
 
                 try
                 {
-                    var client = new HttpClient();
+                    using var client = new HttpClient();
 
                     var firmwareFile = sensorDevice.Files.FirstOrDefault()?.Path;
 
@@ -1208,7 +1208,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
 
             var endWaitTime = DateTime.Now + timeToWait;
             int status = -1;
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
 
             var url = CreateUrl(ipAddress, PritenorUpgradeResult);
             while (DateTime.Now < endWaitTime && upgradeCompleteWithSuccess == null)

@@ -216,7 +216,7 @@ namespace Evvovik.Melretra.SidexisPlugin.USBHost.Melretra
             /// it is a system error code that is returned by the IoCompletion routine. If the ULONG is
             /// greater than or equal to 0x40000000, it is a DeviceIoControl-specific value and the IoCompletion parameter is not valid.
             /// </summary>
-            public const int Cancelled = 0x4CF;
+            public const int Cancelled = 0x3E3;
         }
 
         /// <summary>

@@ -401,15 +401,19 @@ namespace Evvovik.Melretra.SidexisPlugin.USBHost.Melretra
 
                 // Reads at most buffer.Length bytes; a read that finishes at once skips the wait
                 // and returns uBytesRead directly.
-                if (!Kernel32Api.ReadFile(_fileHandle, buffer, (UInt32)buffer.Length, out uBytesRead, ref overlapped)
-                     && (Marshal.GetLastWin32Error() == ERROR_IO_PENDING))
+                if (!Kernel32Api.ReadFile(_fileHandle, buffer, (UInt32)buffer.Length, out uBytesRead, ref overlapped))
                 {
+                    if (Marshal.GetLastWin32Error() != ERROR_IO_PENDING)
+                    {
+                        return -1;
+                    }
                     // Wait for response from the device, or time-out.
                     if (!_manualResetEvent.WaitOne(timeoutMs))
                     {
                         // A timeout cancels the read, records WAIT_TIMEOUT and returns -1, which
                         // is distinct from a valid zero-length read.
                         Kernel32Api.CancelIo(_fileHandle);    // TimeOut
+                        Kernel32Api.GetOverlappedResult(_fileHandle, ref overlapped, out uBytesRead, true);
                         Kernel32Api.SetLastError(WAIT_TIMEOUT);
                         return (-1);
                     }
@@ -702,13 +706,18 @@ namespace Evvovik.Melretra.SidexisPlugin.USBHost.Melretra
                 // operation's signal.
                 _manualResetEvent.Reset();
                 if (!Kernel32Api.DeviceIoControl(handle, ioControlCode, inBuffer, nInBufferSize,
-                    outBuffer, nOutBufferSize, out pBytesReturned, pinnedHandle.AddrOfPinnedObject())
-                    && (Marshal.GetLastWin32Error() == ERROR_IO_PENDING))
+                    outBuffer, nOutBufferSize, out pBytesReturned, pinnedHandle.AddrOfPinnedObject()))
                 {
+                    if (Marshal.GetLastWin32Error() != ERROR_IO_PENDING)
+                    {
+                        return false;
+                    }
                     // Wait for the operation to complete before continuing.
                     if (!_manualResetEvent.WaitOne(timeoutMs))
                     {
                         Kernel32Api.CancelIo(handle);    //cancel operation
+                        Kernel32Api.GetOverlappedResult(handle, pinnedHandle.AddrOfPinnedObject(), out pBytesReturned, true);
+                        pBytesReturned = 0;
                         Kernel32Api.SetLastError(WAIT_TIMEOUT);
                         return false;
                     }

@@ -45,16 +45,20 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityHost
             CyConst.SetCustomerGUID(UsbClassGuid.ToString(), VelocityCustomGuid.ToString()); // Velocity custom USB device class
 
             var deviceList = new USBDeviceList(1); // CypressVendorId
+            VelocityUsbDevice result = null;
             foreach (var usbDevice in deviceList) // Select the first device that matches identifier
             {
                 // Both paths drop trailing NULs and are compared case-insensitively. The first
                 // match wins, and null is returned when none matches.
-                if (String.Compare(usbDevice.Path.ToUpper().Trim('\0'), path.ToUpper().Trim('\0'), StringComparison.InvariantCultureIgnoreCase) != 0)
+                if (result != null || String.Compare(usbDevice.Path.ToUpper().Trim('\0'), path.ToUpper().Trim('\0'), StringComparison.InvariantCultureIgnoreCase) != 0)
+                {
+                    usbDevice.Dispose();
                     continue;
+                }
 
-                return new VelocityUsbDevice(usbDevice);
+                result = new VelocityUsbDevice(usbDevice);
             }
-            return null;
+            return result;
         }
 
         public static List<VelocityUsbDevice> GetConnectedDevices(string hardwareId = "VID_0FBC&PID_0020")
@@ -70,6 +74,10 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityHost
                 if (string.IsNullOrEmpty(hardwareId) || usbDevice.Path.ToUpperInvariant().Contains(hardwareId.ToUpperInvariant()))
                 {
                     result.Add(new VelocityUsbDevice(usbDevice));
+                }
+                else
+                {
+                    usbDevice.Dispose();
                 }
             }
 
@@ -479,6 +487,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityHost
 
                 // The reader thread starts before logging is enabled on the device, so early
                 // messages are not missed.
+                _debugLogCancellationTokenSource = new CancellationTokenSource();
                 _debugLogThread = new Thread(DebugMessageThread);
                 _debugLogThread.Start();
 
@@ -516,10 +525,11 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityHost
                 Log.Warn("The AE USB Firmware does not support the remote debug log feature.");
                 return;
             }
-            // The token source is created on the reader thread. A Cancel issued before this line
-            // does not reach it.
-            _debugLogCancellationTokenSource = new CancellationTokenSource();
-            _debugLogStreamer.StreamUntilCancelled(debugEndPoint, _debugLogCancellationTokenSource.Token, msg =>
+            // The token source is created before the reader thread starts, so a Cancel issued at
+            // any time reaches it.
+            var cancellationTokenSource = _debugLogCancellationTokenSource;
+            if (cancellationTokenSource == null) return;
+            _debugLogStreamer.StreamUntilCancelled(debugEndPoint, cancellationTokenSource.Token, msg =>
             {
                 // Messages are trimmed of line endings, and empty ones are not logged.
                 msg = msg.Trim('\r', '\n');

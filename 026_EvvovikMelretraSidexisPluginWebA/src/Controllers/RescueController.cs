@@ -153,14 +153,20 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Controllers
         response.Content = new PushStreamContent(
           (stream, content, context) =>
           {
-            using (var fileStream = File.OpenRead(zipFile))
+            try
             {
-              fileStream.CopyTo(stream);
+              using (var fileStream = File.OpenRead(zipFile))
+              {
+                fileStream.CopyTo(stream);
+              }
+            }
+            finally
+            {
               // Closing the output stream ends the push content; without it the response would
               // stay open.
               stream.Close();
+              File.Delete(zipFile);
             }
-            File.Delete(zipFile);
           }, "application/zip");
         return response;
       }
@@ -202,6 +208,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Controllers
       catch (Exception e)
       {
         Log.Error("Exception occurred while removing session folder.", e);
+        throw;
       }
     }
   }

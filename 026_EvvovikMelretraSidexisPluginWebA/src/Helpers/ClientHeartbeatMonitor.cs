@@ -13,6 +13,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
 
         private CancellationTokenSource _cancellationTokenSource;
         private Task _monitorTask;
+        private readonly object _syncRoot = new object();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ClientHeartbeatMonitor{T}"/> class.
@@ -45,8 +46,11 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
                 //make sure this client uses streamed results via heartbeat
                 if (Client.HeartbeatInterval > 0)
                 {
-                    _cancellationTokenSource = new CancellationTokenSource();
-                    _monitorTask = Task.Factory.StartNew(() => MonitorTask(Client, _cancellationTokenSource.Token));
+                    lock (_syncRoot)
+                    {
+                        _cancellationTokenSource = new CancellationTokenSource();
+                        _monitorTask = Task.Factory.StartNew(() => MonitorTask(Client, _cancellationTokenSource.Token));
+                    }
                 }
                 else
                 {
@@ -89,8 +93,11 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
                 client.CloseStream();
             }
             Log.Info("Heartbeat monitor ending");
-            _cancellationTokenSource = null;
-            _monitorTask = null;
+            lock (_syncRoot)
+            {
+                _cancellationTokenSource = null;
+                _monitorTask = null;
+            }
         }
     }
 }

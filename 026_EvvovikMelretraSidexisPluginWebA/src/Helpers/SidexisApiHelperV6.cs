@@ -275,7 +275,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
         {
             // Runs only if Dispose was never called, because Dispose suppresses finalization of
             // this instance.
-            Dispose();
+            Dispose(false);
         }
 
         /// <summary>
@@ -290,17 +290,25 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
                 Log.Info($"The Sidexis Server Name has changed from {e.OldValue} to {e.NewValue}.");
 
                 // Revoke node authentication
-                if (_client?.IsAuthenticated ?? false)
+                var oldClient = _client;
+                _client = null;
+                if (oldClient?.IsAuthenticated ?? false)
                 {
                     Log.Info("Revoking authentication for V6 client");
                     // A client that was never created, or never authenticated, is not disposed
-                    // here. It is simply dropped when _client is set to null below.
-                    _client.Dispose();
+                    // here. It is simply dropped when _client is set to null above.
+                    oldClient.RevokeClientAuthenticationAsync().ContinueWith(t =>
+                    {
+                        if (t.IsFaulted)
+                        {
+                            Log.Warn("Revoking authentication for V6 client failed", t.Exception);
+                        }
+                        oldClient.Dispose();
+                    });
                 }
 
-                // Goes through the property setter, which asks the current client to revoke its
-                // authentication when the name really differs. This happens before the reference
-                // is cleared.
+                // Goes through the property setter. The field was cleared above, so the setter
+                // has no client left to revoke.
                 SidexisServerName = e.NewValue;
                 // Clearing the field makes the Client property build a fresh client on next use,
                 // with its base and authentication URLs taken from the new SidexisEndpointUrl.
@@ -340,6 +348,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
                 if (disposing)
                 {
                     Log.Debug("Disposing an instance of the SidexisApiHelperV6 class");
+                    _settingsManager.OnSettingChanged -= OnSettingsChanged;
                     // Null-conditional because the client is created lazily and may never have
                     // been built.
                     _client?.Dispose();
@@ -400,7 +409,11 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
                     // default, so its advertised URL wins. The match is an exact, case-sensitive
                     // comparison with Hostname against the static set, so a scan run by any
                     // instance changes the URL built here.
-                    var server = SidexisServers.FirstOrDefault(s => s.Hostname == SidexisServerName);
+                    SidexisServerInfo server;
+                    lock (SidexisServers)
+                    {
+                        server = SidexisServers.FirstOrDefault(s => s.Hostname == SidexisServerName);
+                    }
                     if (server != null)
                     {
                         sidexisEndpointUrl = server.Url;
@@ -503,7 +516,10 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
             await udpClient.SendAsync(sendBytes, sendBytes.Length, remoteEndPoint);
 
             // reset so we re-populate it
-            SidexisServers.Clear();
+            lock (SidexisServers)
+            {
+                SidexisServers.Clear();
+            }
 
             // The static set was cleared just after sending. Servers from earlier scans therefore
             // disappear, and while the scan runs SidexisEndpointUrl falls back to the default URL
@@ -555,7 +571,10 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
                             };
 
                             Log.InfoFormat("Found server {0} with Url {1}", serverInfo.Hostname, serverInfo.Url);
-                            SidexisServers.Add(serverInfo);
+                            lock (SidexisServers)
+                            {
+                                SidexisServers.Add(serverInfo);
+                            }
                         }
                     }
                     catch (Exception exception)
@@ -568,6 +587,10 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
             {
                 //This will happen when the Receive() method times out. This is by design.
                 Log.DebugFormat("SocketException - assuming timeout expired.");
+            }
+            finally
+            {
+                udpClient.Close();
             }
 
             // Returns the static set itself, not a copy. A later scan by any instance clears and
@@ -1813,6 +1836,11 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
         private V6Client _client;
 
         /// <summary>
+        /// Guards the lazy creation of _client.
+        /// </summary>
+        private readonly object _clientLock = new object();
+
+        /// <summary>
         /// Creates the client on first access and caches it, and OnSettingsChanged sets _client to
         /// null so the next access builds a client for the new server. The endpoint is read only at
         /// creation, so a later scan that finds a different URL doesn't change an existing client.
@@ -1821,7 +1849,10 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
         {
             get
             {
-                return _client ?? (_client = CreateNodeAuthenticationHttpClient());
+                lock (_clientLock)
+                {
+                    return _client ?? (_client = CreateNodeAuthenticationHttpClient());
+                }
 
             }
         }

@@ -61,6 +61,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
                     Offset = selectInfo.LutTransform.Offset
                 };
                 filterInfo.Enhancement = selectInfo.Enhancement;
+                filterInfo.Binning = selectInfo.Binning;
             }
 
             return FilterInfoSerialization.SerializeSelectFilterInfo(filterInfo);

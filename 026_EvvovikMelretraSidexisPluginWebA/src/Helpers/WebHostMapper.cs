@@ -90,6 +90,10 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
                         url = url.TrimStart('/', '\\');
 
                     filePath = Path.GetFullPath(Path.Combine(asmDir, url));
+
+                    var rootDir = Path.GetFullPath(asmDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                    if (!filePath.StartsWith(rootDir, StringComparison.OrdinalIgnoreCase))
+                        filePath = null;
                 }
             }
 
@@ -99,7 +103,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers
         public string MapVirtualToAbsoluteUrl(string virtualPath)
         {
             var uriBuilder = new UriBuilder(HostDomainRoot);
-            uriBuilder.Path = Path.Combine(uriBuilder.Path, virtualPath);
+            uriBuilder.Path = uriBuilder.Path.TrimEnd('/') + "/" + virtualPath.TrimStart('/');
 
             return uriBuilder.ToString();
         }

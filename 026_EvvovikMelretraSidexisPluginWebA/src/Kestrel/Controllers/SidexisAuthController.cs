@@ -60,6 +60,11 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Kestrel.Controllers
 
       X509Certificate2Collection intermediateCerts = null;
 
+      if (authenticationTokenRequest == null)
+      {
+        return BadRequest("A request body is required for this operation.");
+      }
+
       if (authenticationTokenRequest.IntermediateCertificates != null)
       {
         intermediateCerts = new X509Certificate2Collection();

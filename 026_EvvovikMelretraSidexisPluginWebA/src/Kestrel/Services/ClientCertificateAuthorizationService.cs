@@ -35,7 +35,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Kestrel.Services
         return false;
       }
 
-      var clientChain = new X509Chain
+      using var clientChain = new X509Chain
       {
         ChainPolicy = await BuildChainPolicy(clientCertificate, intermediateCertificates)
       };

@@ -29,7 +29,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
     private CancellationTokenSource _ctsTokenRevokeThread;
 
     /// <summary>
-    /// Shared by request threads and the cleanup thread without a lock.
+    /// Shared by request threads and the cleanup thread; access is guarded by locking the list.
     /// </summary>
     private readonly List<AccessTokenContainer> _validTokenContainers = new List<AccessTokenContainer>();
 
@@ -87,7 +87,10 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
         tokenContainer.AccessToken = Convert.ToBase64String(hashData);
       }
 
-      _validTokenContainers.Add(tokenContainer);
+      lock (_validTokenContainers)
+      {
+        _validTokenContainers.Add(tokenContainer);
+      }
 
       return tokenContainer;
     }
@@ -95,7 +98,11 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
     public AccessTokenContainer ValidateAccessToken(string accessToken)
     {
       // Matches on the exact token string. A null token matches no stored container.
-      var foundToken = _validTokenContainers.FirstOrDefault(container => container.AccessToken == accessToken);
+      AccessTokenContainer foundToken;
+      lock (_validTokenContainers)
+      {
+        foundToken = _validTokenContainers.FirstOrDefault(container => container.AccessToken == accessToken);
+      }
 
       if (foundToken == null)
       {
@@ -118,10 +125,13 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
     public void RevokeAccessToken(string accessToken)
     {
       Log.Info("Revoking access token");
-      var foundToken = _validTokenContainers.FirstOrDefault(container => container.AccessToken == accessToken);
-      if (foundToken != null)
+      lock (_validTokenContainers)
       {
-        _validTokenContainers.Remove(foundToken);
+        var foundToken = _validTokenContainers.FirstOrDefault(container => container.AccessToken == accessToken);
+        if (foundToken != null)
+        {
+          _validTokenContainers.Remove(foundToken);
+        }
       }
     }
 
@@ -162,12 +172,15 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
           var expiredTokenContainers = new List<AccessTokenContainer>();
 
           // Check for expired access tokens.
-          foreach (var tokenContainer in _validTokenContainers)
+          lock (_validTokenContainers)
           {
-            if (tokenContainer.Created + TimeSpan.FromSeconds(tokenContainer.Expires) < DateTime.Now)
+            foreach (var tokenContainer in _validTokenContainers)
             {
-              Log.Info($"Access token for {tokenContainer.User} has expired.");
-              expiredTokenContainers.Add(tokenContainer);
+              if (tokenContainer.Created + TimeSpan.FromSeconds(tokenContainer.Expires) < DateTime.Now)
+              {
+                Log.Info($"Access token for {tokenContainer.User} has expired.");
+                expiredTokenContainers.Add(tokenContainer);
+              }
             }
           }
 

@@ -143,9 +143,9 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
         {
             lock (_lockDeviceList)
             {
-                // AsReadOnly wraps the live list rather than copying it. A caller that enumerates
-                // it later sees later adds and removes, outside the lock.
-                return _devices.AsReadOnly();
+                // Copies the list under the lock and wraps the copy, so later adds and removes
+                // do not affect a caller that enumerates it.
+                return _devices.ToList().AsReadOnly();
             }
         }
 
@@ -156,9 +156,9 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
         {
             lock (_lockDeviceList)
             {
-                // Where is deferred, so the filter runs only when the result is enumerated, after
-                // the lock has been released, against the live list.
-                return _devices.Where(d => d.DeviceType == deviceType);
+                // The filter is evaluated into a copy while the lock is held, so the result does
+                // not depend on the live list.
+                return _devices.Where(d => d.DeviceType == deviceType).ToList();
             }
         }
 

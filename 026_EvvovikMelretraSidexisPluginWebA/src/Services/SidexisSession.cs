@@ -130,6 +130,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
                 {
                     Log.DebugFormat("Deleting previous viewset instance...");
                     await _sidexisApiHelper.DeleteViewsetInstance(Viewset.Guid);
+                    Viewset = null;
                 }
 
                 if (_singleImageViewsetFactory.IsSingleImageViewset(template))
@@ -404,6 +405,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
                     // also the point where the Rescue state may be cleared.
                     await _sidexisApiHelper.UpdateViewsetInstance(Viewset).ContinueWith(task =>
                     {
+                        task.GetAwaiter().GetResult();
                         if (task.IsCompleted)
                         {
                             Log.Info("Viewset updated, adjusting SidexisImageInfo for associated images...");
@@ -433,8 +435,8 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
                 // first viewbox are used, and no server call is made.
                 var img = GetImage(updateViewsetInfo[0].ImageId);
                 var viewbox = Viewset.Viewboxes[0];
-                viewbox.AssociatedImageGuid = img != null ? Guid.Parse(img.MediaGuid) : default(Guid?);
-                if (img != null)
+                viewbox.AssociatedImageGuid = img != null && !string.IsNullOrEmpty(img.MediaGuid) ? Guid.Parse(img.MediaGuid) : default(Guid?);
+                if (img != null && !string.IsNullOrEmpty(img.MediaGuid))
                 {
                     img.AssociatedViewsetGuid = Viewset.Guid;
                     SerializeImageInfo(img);
@@ -519,33 +521,38 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
 
             sidexisImageInfo.IsStoring = true;
             Log.Info($"Reading image from file {fileName}");
-
-            // The PNG is expected in the session image folder, named after the acquisition image
-            // id, as written by the acquisition or by the PNG conversion during restore.
-            using (FileStream imageStreamSource = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
+            try
             {
-                var decoder = new PngBitmapDecoder(imageStreamSource, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
-                BitmapSource imageSource = decoder.Frames[0];
-                // Freezing makes the bitmap read-only so it can be used off the thread that
-                // created it while the upload is awaited.
-                imageSource.Freeze();
-                try
+                // The PNG is expected in the session image folder, named after the acquisition image
+                // id, as written by the acquisition or by the PNG conversion during restore.
+                using (FileStream imageStreamSource = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
-                    var mediaGuid = await _sidexisApiHelper.CreateRasterImage(SessionInfo, sidexisImageInfo, imageInfo,
-                        imageSource);
-                    if (!string.IsNullOrEmpty(mediaGuid))
+                    var decoder = new PngBitmapDecoder(imageStreamSource, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
+                    BitmapSource imageSource = decoder.Frames[0];
+                    // Freezing makes the bitmap read-only so it can be used off the thread that
+                    // created it while the upload is awaited.
+                    imageSource.Freeze();
+                    try
                     {
-                        Log.Info($"Image stored to sidexis successfully with guid {mediaGuid}");
-                        sidexisImageInfo.MediaGuid = mediaGuid;
-                        sidexisImageInfo.IsStored = true;
+                        var mediaGuid = await _sidexisApiHelper.CreateRasterImage(SessionInfo, sidexisImageInfo, imageInfo,
+                            imageSource);
+                        if (!string.IsNullOrEmpty(mediaGuid))
+                        {
+                            Log.Info($"Image stored to sidexis successfully with guid {mediaGuid}");
+                            sidexisImageInfo.MediaGuid = mediaGuid;
+                            sidexisImageInfo.IsStored = true;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Warn("CreateRasterImage resulted in exception.", ex);
                     }
                 }
-                catch (Exception ex)
-                {
-                    Log.Warn("CreateRasterImage resulted in exception.", ex);
-                }
             }
-            sidexisImageInfo.IsStoring = false;
+            finally
+            {
+                sidexisImageInfo.IsStoring = false;
+            }
             SerializeImageInfo(sidexisImageInfo);
             return sidexisImageInfo;
         }
@@ -572,16 +579,22 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
                 Anatomy = imageUpdateInfo.AnatomicRegions
             };
             sidexisImageInfo.IsStoring = true;
-            // Rotation and regions are changed locally only if the server accepts the update. On
-            // failure the image keeps its old values, but its state is still written to disk.
-            if (await _sidexisApiHelper.UpdateRasterImage(sidexisImageInfo.MediaGuid, updateInfo))
+            try
             {
-                Log.Info($"Image {imageId} successfully updated");
-                sidexisImageInfo.Rotation = imageUpdateInfo.Rotation;
-                sidexisImageInfo.AnatomicRegions = imageUpdateInfo.AnatomicRegions;
+                // Rotation and regions are changed locally only if the server accepts the update. On
+                // failure the image keeps its old values, but its state is still written to disk.
+                if (await _sidexisApiHelper.UpdateRasterImage(sidexisImageInfo.MediaGuid, updateInfo))
+                {
+                    Log.Info($"Image {imageId} successfully updated");
+                    sidexisImageInfo.Rotation = imageUpdateInfo.Rotation;
+                    sidexisImageInfo.AnatomicRegions = imageUpdateInfo.AnatomicRegions;
+                }
+                SerializeImageInfo(sidexisImageInfo);
             }
-            SerializeImageInfo(sidexisImageInfo);
-            sidexisImageInfo.IsStoring = false;
+            finally
+            {
+                sidexisImageInfo.IsStoring = false;
+            }
             return sidexisImageInfo;
         }
 

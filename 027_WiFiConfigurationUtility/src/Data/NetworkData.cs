@@ -58,6 +58,7 @@ namespace WiFiConfigurationUtility.Data
             this.Mode = WIFI_MODE.MANAGED;
             this.Security = WIFI_SECURITY.NONE;
             this.Hidden = false;
+            this.IsKnown = false;
         }
 
         private string m_Name;

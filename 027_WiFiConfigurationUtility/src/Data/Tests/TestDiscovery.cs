@@ -121,7 +121,7 @@ namespace WiFiConfigurationUtility.Data.Tests
                         catch (Exception) { }
                         finally
                         {
-                            client.DropMulticastGroup(multicastAddr);
+                            try { client.DropMulticastGroup(multicastAddr); } catch (Exception) { }
                             client.Close();
                         }
                     }); // end Thread listening for UPnP Discovery message
@@ -196,7 +196,7 @@ namespace WiFiConfigurationUtility.Data.Tests
                         catch (Exception) { }
                         finally
                         {
-                            client.DropMulticastGroup(multicastAddr);
+                            try { client.DropMulticastGroup(multicastAddr); } catch (Exception) { }
                             client.Close();
                         }
                     }); // end Thread listening for UPnP Eventing message

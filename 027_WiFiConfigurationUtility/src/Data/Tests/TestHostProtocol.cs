@@ -61,10 +61,12 @@ namespace WiFiConfigurationUtility.Data.Tests
 
                 try
                 {
-                    TcpClient clientSocket = new TcpClient();
-                    clientSocket.Connect(response, port2);
-                    Passed = clientSocket.Connected;
-                    clientSocket.Close();
+                    using (TcpClient clientSocket = new TcpClient())
+                    {
+                        clientSocket.Connect(response, port2);
+                        Passed = clientSocket.Connected;
+                        clientSocket.Close();
+                    }
                 }
                 catch (Exception) { }
 

@@ -231,6 +231,7 @@ namespace WiFiConfigurationUtility
 
                     // erase flash
                     bool bEraseComplete = false;
+                    Exception eraseError = null;
                     Dispatcher dispatcherErase = Application.Current.Dispatcher;
                     Thread thErase = new Thread(delegate ()
                     {
@@ -247,7 +248,7 @@ namespace WiFiConfigurationUtility
                             response = port.SendCommand(eraseCmd);
                             port.ReadTimeout = 1000;
                         }
-                        catch (Exception e5) { }
+                        catch (Exception e5) { eraseError = e5; }
                         dispatcherErase.Invoke(new ThreadStart(() =>
                         {
                             bEraseComplete = true;
@@ -264,9 +265,14 @@ namespace WiFiConfigurationUtility
                     {
                         System.Windows.Forms.Application.DoEvents();
                     }
+                    if (eraseError != null)
+                    {
+                        throw eraseError;
+                    }
 
                     // write flash
                     bool bWriteComplete = false;
+                    Exception writeError = null;
                     Dispatcher dispatcherWrite = Application.Current.Dispatcher;
                     Thread thWrite = new Thread(delegate ()
                     {
@@ -280,7 +286,7 @@ namespace WiFiConfigurationUtility
                             response = port.SendCommand(loadCmd);
                             port.ReadTimeout = 1000;
                         }
-                        catch (Exception e5) { }
+                        catch (Exception e5) { writeError = e5; }
                         dispatcherWrite.Invoke(new ThreadStart(() =>
                         {
                             bWriteComplete = true;
@@ -295,9 +301,14 @@ namespace WiFiConfigurationUtility
                     {
                         System.Windows.Forms.Application.DoEvents();
                     }
+                    if (writeError != null)
+                    {
+                        throw writeError;
+                    }
                     // run bootcmd
                     m_fileTransfer.m_transferProgress = 1;
                     bool bRunBootcmd = false;
+                    Exception bootError = null;
                     Dispatcher dispatcher = Application.Current.Dispatcher;
                     Thread th = new Thread(delegate ()
                     {
@@ -310,7 +321,7 @@ namespace WiFiConfigurationUtility
                             port.Close();
                             m_fileTransfer.m_comStatus = Properties.Resources.STATUS_SUCCESS;
                          }
-                        catch (Exception e6) { }
+                        catch (Exception e6) { bootError = e6; }
                         dispatcherWrite.Invoke(new ThreadStart(() =>
                         {
                             bRunBootcmd = true;
@@ -322,6 +333,10 @@ namespace WiFiConfigurationUtility
                     while (bRunBootcmd == false)
                     {
                         System.Windows.Forms.Application.DoEvents();
+                    }
+                    if (bootError != null)
+                    {
+                        throw bootError;
                     }
 
                     btnStart.IsEnabled = true;

@@ -144,6 +144,11 @@ namespace PELRELIN.ModalityApi.V1.Service.Controllers
         [ResponseType(typeof(AcquisitionSession))]
         public IHttpActionResult UpdateSession(string sessionId, [FromBody] AcquisitionSessionInfo sessionInfo)
         {
+            if (sessionInfo == null)
+            {
+                return BadRequest();
+            }
+
             var session = _acquisitionManager.GetSession(sessionId);
             if (session == null)
             {
@@ -276,6 +281,11 @@ namespace PELRELIN.ModalityApi.V1.Service.Controllers
         [Route("{sessionId}/info")]
         public IHttpActionResult SetAcquisitionInfo(string sessionId, [FromBody] AcquisitionInfo acquisitionInfo)
         {
+            if (acquisitionInfo == null)
+            {
+                return BadRequest();
+            }
+
             var session = _acquisitionManager.GetSession(sessionId);
             if (session == null)
             {

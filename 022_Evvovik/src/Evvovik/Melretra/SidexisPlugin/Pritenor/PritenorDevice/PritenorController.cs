@@ -100,6 +100,10 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
             {
                 throw new HttpResponseException(HttpStatusCode.NotFound);
             }
+            if (settings == null)
+            {
+                throw new HttpResponseException(HttpStatusCode.BadRequest);
+            }
 
             return (device.PritenorDevice as IPritenorConfiguration)?.SavePritenorSettings(settings);
         }

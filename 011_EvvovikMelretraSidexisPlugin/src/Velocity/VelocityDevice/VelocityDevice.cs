@@ -1634,6 +1634,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
       {
         _cancellationTokenSource = new CancellationTokenSource();
         device = VelocityUsbDevice.CreateDevice(_velocityUsbDevice.DevicePath);
+        Task updateChain = Task.FromResult(0);
         while (!_cancellationTokenSource.IsCancellationRequested)
         {
           var status = device.WaitForStatus(_cancellationTokenSource.Token);
@@ -1651,7 +1652,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
             }
 
             // Make sure the GUI can use the updated status without waiting for assignment
-            Task.Factory.StartNew(() => VelocityUsbStatus = status);
+            updateChain = updateChain.ContinueWith(t => VelocityUsbStatus = status);
           }
           else
           {

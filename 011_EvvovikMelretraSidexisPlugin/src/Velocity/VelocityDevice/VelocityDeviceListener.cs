@@ -67,6 +67,8 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
             {
                 _deviceNotificationProvider.DeviceAdded += DeviceNotificationProvider_OnDeviceAdded;
                 _deviceNotificationProvider.DeviceRemoved += DeviceNotificationProvider_OnDeviceRemoved;
+                _powerNotificationProvider.PowerEventReceived -= PowerEventReceived;
+                _powerNotificationProvider.PowerEventReceived += PowerEventReceived;
 
                 _deviceNotificationProvider.RegisterDeviceNotification(InterfaceClassGuid, HardwareId);
             }
@@ -76,6 +78,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
 
                 _deviceNotificationProvider.DeviceAdded -= DeviceNotificationProvider_OnDeviceAdded;
                 _deviceNotificationProvider.DeviceRemoved -= DeviceNotificationProvider_OnDeviceRemoved;
+                _powerNotificationProvider.PowerEventReceived -= PowerEventReceived;
             }
 
             return IsListening;

@@ -529,9 +529,10 @@ namespace VelnoLin.Fundamentals.UI.Controls
                 return;
             }
 
-            // Builds the text as it would read after this keystroke by inserting at the caret; any
-            // selected text is kept, not replaced.
-            string textToBe = _textBox.Text.Insert(_textBox.SelectionStart, args.Text);
+            // Builds the text as it would read after this keystroke by replacing the selection
+            // with it.
+            string textToBe = _textBox.Text.Remove(_textBox.SelectionStart, _textBox.SelectionLength)
+                .Insert(_textBox.SelectionStart, args.Text);
             // A complete time or blank text always passes, so the filter only judges partial
             // entries.
             if (DateTime.TryParse(textToBe, out DateTime _) ||

@@ -118,7 +118,6 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                 var usbDevice = device as UsbDevice;
                 if (usbDevice != null)
                 {
-                    usbDevice.Detach();
                     usbDevice.Dispose();
                 }
             }

@@ -16,12 +16,14 @@ namespace ImagingHost
     {
         private readonly X509Certificate2 _root;
         private readonly TimeSpan _tokenLifetime;
+        private readonly bool _issuesRefreshTokens;
         private readonly List<Session> _sessions = new List<Session>();
 
-        public NodeAuthentication(X509Certificate2 root, X509Certificate2 intermediate, TimeSpan tokenLifetime)
+        public NodeAuthentication(X509Certificate2 root, X509Certificate2 intermediate, TimeSpan tokenLifetime, bool issuesRefreshTokens)
         {
             _root = root;
             _tokenLifetime = tokenLifetime;
+            _issuesRefreshTokens = issuesRefreshTokens;
             IntermediateCertificates = intermediate.RawData;
         }
 
@@ -87,7 +89,7 @@ namespace ImagingHost
                     _sessions.Add(session);
                 }
 
-                return new AuthenticationResult { AccessToken = session.AccessToken, RefreshToken = session.RefreshToken, Expires = (int)_tokenLifetime.TotalSeconds };
+                return new AuthenticationResult { AccessToken = session.AccessToken, RefreshToken = _issuesRefreshTokens ? session.RefreshToken : null, Expires = (int)_tokenLifetime.TotalSeconds };
             }
         }
 

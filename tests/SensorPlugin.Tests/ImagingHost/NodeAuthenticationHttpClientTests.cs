@@ -42,7 +42,7 @@ namespace SensorPlugin.Tests.ImagingHost
             }
         }
 
-        private static NodeAuthenticationHttpClient CreateClient(byte[] identityKey)
+        internal static NodeAuthenticationHttpClient CreateClient(byte[] identityKey)
         {
             var store = SidexisApiCertificateStore.GetInstance();
             var options = new NodeAuthenticationOptions("S4SensorPlugin.test.00000000-0000-0000-0000-000000000000",
@@ -55,6 +55,40 @@ namespace SensorPlugin.Tests.ImagingHost
         public sealed class ShortTokenHost : ImagingHostProcess
         {
             public ShortTokenHost() : base("--token-lifetime 2")
+            {
+            }
+        }
+    }
+
+    [Collection(ImagingHostCollection.Name)]
+    public class NodeAuthenticationWithoutRefreshTokenTests : IClassFixture<NodeAuthenticationWithoutRefreshTokenTests.HostWithoutRefreshTokens>
+    {
+        private readonly HostWithoutRefreshTokens _host;
+
+        public NodeAuthenticationWithoutRefreshTokenTests(HostWithoutRefreshTokens host)
+        {
+            _host = host;
+        }
+
+        [Fact]
+        public async Task AuthenticatesAgainWhenAnExpiredTokenHasNoRefreshToken()
+        {
+            var store = SidexisApiCertificateStore.GetInstance();
+            using (var client = NodeAuthenticationHttpClientTests.CreateClient(store.GetIdentityKey("S4SensorPlugin[Identity]")))
+            {
+                Assert.True((await client.InitializeAsync()).IsSuccessStatusCode);
+                Assert.True((await client.AuthenticateAsync()).IsSuccessStatusCode);
+
+                // The token expires with nothing to refresh it: the refused request authenticates anew and is sent again.
+                await Task.Delay(TimeSpan.FromSeconds(3));
+                Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("package")).StatusCode);
+                Assert.Equal(2, _host.Output.Count(line => line.Contains("/authentication/authenticateClient -> 200")));
+            }
+        }
+
+        public sealed class HostWithoutRefreshTokens : ImagingHostProcess
+        {
+            public HostWithoutRefreshTokens() : base("--token-lifetime 2 --no-refresh-token")
             {
             }
         }

@@ -84,6 +84,7 @@ namespace SensorPlugin.Tests.ModalityApi
             const string info = "{\"Enable\":true,\"Rotation\":90,\"Binning\":\"Super\",\"ApplyLut\":true,\"Context\":\"x\"}";
             Assert.Equal(info, await (await client.PutAsync(session + "/info", Json(info))).Content.ReadAsStringAsync());
             Assert.Equal(HttpStatusCode.BadRequest, (await client.PutAsync(session + "/info", Json("{\"Rotation\":45}"))).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, (await client.PutAsync(session + "/info", Json(""))).StatusCode);
             Assert.Equal(info, await client.GetStringAsync(session + "/info"));
         }
 

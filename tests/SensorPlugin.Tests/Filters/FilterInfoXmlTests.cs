@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
 using Evvovik.Melretra.Filters;
+using Evvovik.Melretra.SidexisPlugin.Types.Acquisition;
+using Evvovik.Melretra.SidexisPlugin.Types.Sidexis.Session;
+using Evvovik.Melretra.SidexisPlugin.WebApiService.Helpers;
 using Xunit;
 using OmegaSerialization = Evvovik.Filters.Omega.V1.Types.FilterInfoSerialization;
 using OmegaFilterInfo = Evvovik.Filters.Omega.V1.Types.OmegaFilterInfo;
@@ -56,6 +59,21 @@ namespace SensorPlugin.Tests.Filters
 
             Assert.Equal(SelectFilterInfo.BinningMode.Binned2x2, FilterInfoSerialization.DeserializeSelectFilterInfo(select).Binning);
             Assert.Equal(Supreme33FilterInfo.BinningMode.Binned2x2, FilterInfoSerialization.DeserializeSupreme33FilterInfo(supreme).Binning);
+        }
+
+        [Fact]
+        public void SelectFilterParameter_ForTheHost_KeepsItsBinning()
+        {
+            var info = new SidexisFilterInfo
+            {
+                FilterParameter = new SidexisFilterInfo.SelectFilterParam
+                {
+                    Binning = SelectFilterInfo.BinningMode.Binned2x2,
+                    LutTransform = new LutInfo()
+                }
+            };
+
+            Assert.Equal(SelectFilterInfo.BinningMode.Binned2x2, FilterInfoSerialization.DeserializeSelectFilterInfo(info.ToSelectFilterParameter()).Binning);
         }
 
         [Fact]

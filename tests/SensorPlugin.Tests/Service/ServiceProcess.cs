@@ -25,7 +25,7 @@ namespace SensorPlugin.Tests.Service
         public ServiceProcess()
         {
             Folder = Path.Combine(Path.GetTempPath(), "service-" + Guid.NewGuid().ToString("N"));
-            CopyFolder(Path.Combine(RepositoryRoot, "026_EvvovikMelretraSidexisPluginWebA", "bin", BuildConfiguration, "net48"), Folder);
+            CopyFolder(Path.Combine(RepositoryRoot, "Evvovik.Melretra.SidexisPlugin.WebApiService", "bin", BuildConfiguration, "net48"), Folder);
             Port = FreePort();
             SetAppSetting("HostUrl", $"http://localhost:{Port}/");
         }

@@ -42,7 +42,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
         {
             var pritenorDevice =
                 _deviceManager.GetDevices()
-                    .Where(d => d.DeviceType == ValsaRa.DeviceType)
+                    .Where(d => d.DeviceType == PritenorDeviceModule.DeviceType)
                     .Select(d => d as IWiFiDevice)
                     .FirstOrDefault(d => d?.PritenorDevice?.DeviceUUID == pritenorUUID)?.PritenorDevice
                 as Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice.PritenorDevice;
@@ -50,7 +50,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
             {
                 Log.Info("PritenorComDeviceManager_OnDeviceDisconnected " + pritenorDevice.DeviceName);
                 pritenorDevice.OnDisconnected(pritenorUUID);
-                var deviceId = _deviceManager.CreateDeviceId(ValsaRa.DeviceType, pritenorUUID);
+                var deviceId = _deviceManager.CreateDeviceId(PritenorDeviceModule.DeviceType, pritenorUUID);
                 _deviceManager.SendDeviceChangedNotification(deviceId, DeviceModification.Other);
             }
         }
@@ -59,7 +59,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
         {
             Log.Info("DeviceRemoved event received for Pritenor device with uuid: " + pritenorUuid + ".");
 
-            var deviceId = _deviceManager.CreateDeviceId(ValsaRa.DeviceType, pritenorUuid);
+            var deviceId = _deviceManager.CreateDeviceId(PritenorDeviceModule.DeviceType, pritenorUuid);
             var device = _deviceManager.GetDevice(deviceId);
             if (device != null)
             {
@@ -81,7 +81,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
             var device = deviceManager?.FindDevice(pritenorUuid) as PritenorServiceLib.IPritenorDevice;
             if (device != null)
             {
-                var deviceId = _deviceManager.CreateDeviceId(ValsaRa.DeviceType, pritenorUuid);
+                var deviceId = _deviceManager.CreateDeviceId(PritenorDeviceModule.DeviceType, pritenorUuid);
                 var pritenorDevice = new Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice.PritenorDevice(device);
                 var existingDevice = _deviceManager.GetDevice(deviceId);
                 if (existingDevice != null)
@@ -111,7 +111,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
             {
                 var pritenorDevice =
                     _deviceManager.GetDevices()
-                        .Where(d => d.DeviceType == ValsaRa.DeviceType)
+                        .Where(d => d.DeviceType == PritenorDeviceModule.DeviceType)
                         .Select(d => d as IWiFiDevice)
                         .FirstOrDefault(d => d?.PritenorDevice?.DeviceUUID == pritenorUuid);
 
@@ -122,7 +122,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
                     if (pritenorComDevice != null)
                     {
                         pritenorDevice =
-                            _deviceManager.CreateAndAddDevice(ValsaRa.DeviceType, pritenorUuid,
+                            _deviceManager.CreateAndAddDevice(PritenorDeviceModule.DeviceType, pritenorUuid,
                                     id =>
                                         new WiFiDevice(
                                             new Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice.PritenorDevice(
@@ -231,7 +231,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
                 Log.DebugFormat(
                     "Initiating AutoPair for Pritenor device: {0} and last known client {1}: MachineName: {2}",
                     pritenorDevice.PATSerial, pritenorDevice.LastKnownClient, Environment.MachineName);
-                var deviceId = _deviceManager.CreateDeviceId(ValsaRa.DeviceType, pritenorUuid);
+                var deviceId = _deviceManager.CreateDeviceId(PritenorDeviceModule.DeviceType, pritenorUuid);
                 var device = _deviceManager.GetDevice(deviceId);
 
                 if (device != null)

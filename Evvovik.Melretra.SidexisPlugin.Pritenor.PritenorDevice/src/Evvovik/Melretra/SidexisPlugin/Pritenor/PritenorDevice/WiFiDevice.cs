@@ -145,7 +145,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
         /// <summary>
         /// The name of the device type that created this instance.
         /// </summary>
-        public string DeviceType => ValsaRa.DeviceType;
+        public string DeviceType => PritenorDeviceModule.DeviceType;
 
         /// <summary>
         /// Information about the device
@@ -940,7 +940,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
 
             var iconFileName = "WiFiPAT.png";
             if (!string.IsNullOrEmpty(sensorModelName) &&
-                ValsaRa.IconResourceMap.TryGetValue(sensorModelName, out var fileName))
+                PritenorDeviceModule.IconResourceMap.TryGetValue(sensorModelName, out var fileName))
             {
                 iconFileName = fileName;
 
@@ -954,7 +954,7 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
                 }
             }
 
-            return _webHostMapper.MapVirtualToAbsoluteUrl(resourceVirtualPath + ValsaRa.IconPath + iconFileName);
+            return _webHostMapper.MapVirtualToAbsoluteUrl(resourceVirtualPath + PritenorDeviceModule.IconPath + iconFileName);
         }
 
         /// <summary>

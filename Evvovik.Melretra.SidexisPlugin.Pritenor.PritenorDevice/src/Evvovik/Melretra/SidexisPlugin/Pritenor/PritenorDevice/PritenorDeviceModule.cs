@@ -12,9 +12,9 @@ using Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice.Contracts;
 namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
 {
 	[Export(typeof (IModule))]
-	public class ValsaRa : IModule
+	public class PritenorDeviceModule : IModule
 	{
-		private static readonly ILog Log = LogManager.GetLogger(typeof (ValsaRa));
+		private static readonly ILog Log = LogManager.GetLogger(typeof (PritenorDeviceModule));
 
 		public static string DeviceType = "Pritenor";
 
@@ -34,13 +34,13 @@ namespace Evvovik.Melretra.SidexisPlugin.Pritenor.PritenorDevice
 
 		public void RegisterTypes(IContainer containerProvider)
 		{
-			Log.Info("ValsaRa is registering types.");
+			Log.Info("PritenorDeviceModule is registering types.");
             containerProvider.RegisterSingleton<IPritenorDeviceListener, PritenorDeviceListener>();
         }
 
         public void Initialize(IContainer containerProvider)
 			{
-            Log.Info("Initializing ValsaRa with DeviceType: " + DeviceType);
+            Log.Info("Initializing PritenorDeviceModule with DeviceType: " + DeviceType);
 
 			var registrar = containerProvider.Resolve<IDeviceModuleRegistrar>();
 			registrar.RegisterModule(DeviceType, Assembly.GetExecutingAssembly());

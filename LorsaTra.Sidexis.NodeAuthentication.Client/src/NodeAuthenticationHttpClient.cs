@@ -160,7 +160,8 @@ namespace LorsaTra.Sidexis.NodeAuthentication.Client
                         throw new InvalidOperationException($"The request is not properly configured. During early initialization phase connections cannot be re-used.");
                     }
 
-                    return true;
+                    // Only the request for the intermediate certificates goes out before they are known.
+                    return request.RequestUri.AbsolutePath.EndsWith("/intermediateCertificates");
                 }
             }
             // Simulate pinning for a certificate chain ...:

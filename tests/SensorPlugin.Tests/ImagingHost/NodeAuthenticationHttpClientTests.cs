@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
@@ -42,14 +43,55 @@ namespace SensorPlugin.Tests.ImagingHost
             }
         }
 
-        internal static NodeAuthenticationHttpClient CreateClient(byte[] identityKey)
+        [Fact]
+        public async Task WhileInitializing_OnlyTheIntermediateCertificatesAreFetched()
+        {
+            var gate = new InitializationGate();
+            var store = SidexisApiCertificateStore.GetInstance();
+            using (var client = CreateClient(store.GetIdentityKey("S4SensorPlugin[Identity]"), gate))
+            {
+                var initializing = client.InitializeAsync();
+                await gate.Reached.Task;
+                // The server is not yet checked: nothing else may be sent to it.
+                await Assert.ThrowsAsync<HttpRequestException>(() => client.GetAsync("package"));
+                gate.Released.SetResult(true);
+                Assert.True((await initializing).IsSuccessStatusCode);
+                Assert.True((await client.AuthenticateAsync()).IsSuccessStatusCode);
+            }
+        }
+
+        /// <summary>
+        /// Holds the request for the intermediate certificates until released; other requests pass.
+        /// </summary>
+        private sealed class InitializationGate : DelegatingHandler
+        {
+            public InitializationGate() : base(new HttpClientHandler())
+            {
+            }
+
+            public TaskCompletionSource<bool> Reached { get; } = new TaskCompletionSource<bool>();
+
+            public TaskCompletionSource<bool> Released { get; } = new TaskCompletionSource<bool>();
+
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                if (request.RequestUri.AbsolutePath.EndsWith("/intermediateCertificates"))
+                {
+                    Reached.TrySetResult(true);
+                    await Released.Task;
+                }
+                return await base.SendAsync(request, cancellationToken);
+            }
+        }
+
+        internal static NodeAuthenticationHttpClient CreateClient(byte[] identityKey, HttpMessageHandler handler = null)
         {
             var store = SidexisApiCertificateStore.GetInstance();
             var options = new NodeAuthenticationOptions("S4SensorPlugin.test.00000000-0000-0000-0000-000000000000",
                 store.GetCertificate(KnownCertificateNames.IntraoralSensors),
                 new X509Certificate2Collection(store.GetCertificate(KnownCertificateNames.SidexisRoot)),
                 identityKey, new Uri(ImagingHostProcess.BaseUrl + "authentication"));
-            return new NodeAuthenticationHttpClient(options) { BaseAddress = new Uri(ImagingHostProcess.BaseUrl) };
+            return new NodeAuthenticationHttpClient(options, handler ?? new HttpClientHandler()) { BaseAddress = new Uri(ImagingHostProcess.BaseUrl) };
         }
 
         public sealed class ShortTokenHost : ImagingHostProcess

@@ -284,24 +284,33 @@ namespace CDRSettings
 					return false;
 				}
 
-				//use an XmlTextWriter to write the xml file with a pretty format
-				XmlTextWriter wr = new XmlTextWriter(strDestinationFilePath,null);
-				// Indentation is the only formatting change. The whole document is rewritten, so a
-				// save also pretty-prints a file that was compact.
-				wr.Formatting = Formatting.Indented;
-				// Writes the entire in-memory document, so callers must apply their change to
-				// m_xmlDocSettings before calling.
-				m_xmlDocSettings.Save(wr);
-				wr.Flush();
-				wr.Close();
-				// Released only after the writer is closed, so another process taking the mutex
-				// sees a complete file.
-				mut.ReleaseMutex();	//and release it as soon as possible
-				mut.Close();		//destroy our reference to the mutex object
+				XmlTextWriter wr = null;
+				try
+				{
+					//use an XmlTextWriter to write the xml file with a pretty format
+					wr = new XmlTextWriter(strDestinationFilePath,null);
+					// Indentation is the only formatting change. The whole document is rewritten, so a
+					// save also pretty-prints a file that was compact.
+					wr.Formatting = Formatting.Indented;
+					// Writes the entire in-memory document, so callers must apply their change to
+					// m_xmlDocSettings before calling.
+					m_xmlDocSettings.Save(wr);
+					wr.Flush();
+				}
+				finally
+				{
+					// Also when the save throws, e.g. for a read-only target or a document without a root.
+					if(wr != null)
+						wr.Close();
+					// Released only after the writer is closed, so another process taking the mutex
+					// sees a complete file.
+					mut.ReleaseMutex();	//and release it as soon as possible
+					mut.Close();		//destroy our reference to the mutex object
+				}
 
 				retval = true;
 			}
-			catch(XmlException e)
+			catch(Exception e)
 			{
 				MessageBox.Show(this,e.Message);
 			}
@@ -555,8 +564,11 @@ namespace CDRSettings
 			// Deletion uses the selected tree node's path, not the rows' Tag values.
 			string strNodeCategory = treeNodes.SelectedNode.FullPath;
 
-			//find the xml node to modify
-			LoadXMLSettings(m_strSettingsFilePath);
+			//find the xml node to modify; a failed reload leaves an empty document, which must not be saved
+			if(!LoadXMLSettings(m_strSettingsFilePath))
+			{
+				return;
+			}
 			// Every selected row is removed from the freshly reloaded document before a single
 			// save.
 			foreach(ListViewItem lvi in listSettings.SelectedItems)
@@ -678,18 +690,22 @@ namespace CDRSettings
 			{
 				return;
 			}
-			//find the xml node to modify
-			LoadXMLSettings(m_strSettingsFilePath);
+			//find the xml node to modify; a failed reload leaves an empty document, which must not be saved
+			if(!LoadXMLSettings(m_strSettingsFilePath))
+			{
+				return;
+			}
 
 			//first delete all children
 			foreach(TreeNode tnc in tn.Nodes)
 			{
-				// The loop covers the node's direct children only. Each child is matched by its
-				// full path, for example "A\B" under "A".
+				// The loop covers the node's direct children. Each child is matched by its full
+				// path, for example "A\B" under "A", and so is every category below it by its path
+				// prefix, for example "A\B\C", also when "A\B" exists only as a prefix.
 				strCategory = tnc.FullPath;
-				//get the node
-				XmlNode ndc = m_xmlDocSettings.SelectSingleNode("//category[@name="+ XPathLiteral(strCategory) + "]");
-				if(ndc != null)
+				//get the nodes
+				XmlNode ndc;
+				while((ndc = m_xmlDocSettings.SelectSingleNode("//category[@name="+ XPathLiteral(strCategory) + " or starts-with(@name,"+ XPathLiteral(strCategory + "\\") + ")]")) != null)
 				{
 					//delete it
 					XmlNode ndCategory = ndc.ParentNode;
@@ -737,11 +753,9 @@ namespace CDRSettings
 		private void menuFileSaveFormatted_Click(object sender, System.EventArgs e)
 		{
 			//force the most recent version
-			LoadXMLSettings(m_strSettingsFilePath);
-
 			// Reloads first, so the disk file is rewritten in indented form from its current
-			// contents, not from a possibly older in-memory copy.
-			if(SaveFormattedXML(m_strSettingsFilePath))
+			// contents, not from a possibly older in-memory copy. A failed reload saves nothing.
+			if(LoadXMLSettings(m_strSettingsFilePath) && SaveFormattedXML(m_strSettingsFilePath))
 			{
 				MessageBox.Show(this,	//parent
 					"The CDR Settings have been saved to the following file:\n" + 

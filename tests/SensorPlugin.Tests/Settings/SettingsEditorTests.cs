@@ -157,7 +157,8 @@ namespace SensorPlugin.Tests.Settings
                 Click(fm, "menuEditNewKey");
                 Assert.Equal(3, Categories().Length);
 
-                Select(fm, Cdr);
+                // The categories lie two levels below the key, under a node that is only a path prefix.
+                Select(fm, "Software");
                 Click(fm, "menuEditDeleteKey");
                 Assert.Empty(Categories());
                 Assert.Empty(Field<TreeView>(fm, "treeNodes").Nodes);
@@ -177,6 +178,23 @@ namespace SensorPlugin.Tests.Settings
                 Assert.Equal(new[] { "1", "2", "3", "4", "5" }, Enumerable.Range(1, 5).Select(i => Setting(Cdr + @"\Modules", i.ToString())?.GetAttribute("name")));
                 Assert.Contains(Flatten(Field<TreeView>(fm, "treeNodes").Nodes), n => n.FullPath == Cdr + @"\Modules");
             }, Yes);
+        }
+
+        [Fact]
+        public void FailedReload_BeforeADeleteOrSave_LeavesTheFileAsItIs()
+        {
+            const string broken = "<CDRSettings><category name=\"A\">";
+            Action<Form> ok = f => f.DialogResult = DialogResult.OK;
+            Run(Sample, fm =>
+            {
+                Select(fm, Cdr + @"\Data");
+                Field<ListView>(fm, "listSettings").Items[0].Selected = true;
+                File.WriteAllText(file, broken);
+                Click(fm, "menuEditDelete");
+                Click(fm, "menuEditDeleteKey");
+                Click(fm, "menuFileSaveFormatted");
+                Assert.Equal(broken, File.ReadAllText(file));
+            }, Yes, ok, Yes, ok, ok);
         }
 
         [Fact]

@@ -32,12 +32,18 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                 var diagnostics = device as IDiagnostics;
                 if (diagnostics == null)
                 {
+                    device.DeviceStatus = DeviceStatus.Ready;
                     return null;
                 }
 
-                result.IsPatternVerified = diagnostics.PerformSensorPatternTest();
-
-                device.DeviceStatus = DeviceStatus.Ready;
+                try
+                {
+                    result.IsPatternVerified = diagnostics.PerformSensorPatternTest();
+                }
+                finally
+                {
+                    device.DeviceStatus = DeviceStatus.Ready;
+                }
             }
 
             return result;
@@ -57,6 +63,7 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                 var diagnostics = device as IDiagnostics;
                 if (diagnostics == null)
                 {
+                    device.DeviceStatus = DeviceStatus.Ready;
                     return null;
                 }
 
@@ -90,10 +97,19 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                 var diagnostics = device as IDiagnostics;
                 if (diagnostics == null)
                 {
+                    device.DeviceStatus = DeviceStatus.Ready;
                     return null;
                 }
 
-                DiagnosticHealth health = diagnostics.GetDeviceHealth();
+                DiagnosticHealth health;
+                try
+                {
+                    health = diagnostics.GetDeviceHealth();
+                }
+                finally
+                {
+                    device.DeviceStatus = DeviceStatus.Ready;
+                }
 
                 if (health != null)
                 {
@@ -122,8 +138,6 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
                             break;
                     }
                 }
-
-                device.DeviceStatus = DeviceStatus.Ready;
             }
 
             if (result == null)

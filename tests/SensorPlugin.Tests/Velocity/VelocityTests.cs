@@ -117,6 +117,14 @@ namespace SensorPlugin.Tests.Velocity
         }
 
         [Fact]
+        public async Task SynergyDiagnostics_OnTheVelocityDevice_LeaveItFree()
+        {
+            foreach (var route in new[] { "sensorPattern", "usbPattern", "diagnosticsHealth" })
+                await _client.GetStringAsync($"api/synergy/{_service.DeviceId}/{route}");
+            Assert.Equal("Ready", (string)JObject.Parse(await _client.GetStringAsync(ModalityApi + _service.DeviceId))["Status"]);
+        }
+
+        [Fact]
         public async Task AnUnknownDevice_IsNotFound_AndNotTested()
         {
             Assert.Equal(HttpStatusCode.NotFound, (await _client.GetAsync("api/modules/Velocity/devices/unknown")).StatusCode);

@@ -27,12 +27,17 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
             if (device != null && device.DeviceStatus == DeviceStatus.Ready)
             {
                 device.DeviceStatus = DeviceStatus.Busy;
-                if (device is IVelocityDiagnostics velocityTester)
+                try
                 {
-                    result = velocityTester.TestSensor();
+                    if (device is IVelocityDiagnostics velocityTester)
+                    {
+                        result = velocityTester.TestSensor();
+                    }
                 }
-
-                device.DeviceStatus = DeviceStatus.Ready;
+                finally
+                {
+                    device.DeviceStatus = DeviceStatus.Ready;
+                }
             }
 
             return result;
@@ -47,12 +52,17 @@ namespace Evvovik.Melretra.SidexisPlugin.Velocity.VelocityDevice
             if (device != null && device.DeviceStatus == DeviceStatus.Ready)
             {
                 device.DeviceStatus = DeviceStatus.Busy;
-                if (device is IVelocityDiagnostics velocityTester)
+                try
                 {
-                    result = velocityTester.TestUsbInterface();
+                    if (device is IVelocityDiagnostics velocityTester)
+                    {
+                        result = velocityTester.TestUsbInterface();
+                    }
                 }
-
-                device.DeviceStatus = DeviceStatus.Ready;
+                finally
+                {
+                    device.DeviceStatus = DeviceStatus.Ready;
+                }
             }
 
             return result;

@@ -1144,8 +1144,16 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
 
             deviceUpgrader.SendReset();
             Log.Info("Waiting for Device to reset");
+            // A device that does not come back fails the upgrade step instead of blocking it forever.
+            var stopWatch = Stopwatch.StartNew();
+            var maxWaitTime = TimeSpan.FromSeconds(60);
             while (!readyToUpdate)
             {
+                if (stopWatch.Elapsed >= maxWaitTime)
+                {
+                    deviceNotifier.EnableNotifier(false);
+                    throw new TimeoutException("Device did not return after reset");
+                }
                 System.Threading.Thread.Sleep(new TimeSpan(0, 0, 0, 0, 2500));
             }
             deviceNotifier.EnableNotifier(false);

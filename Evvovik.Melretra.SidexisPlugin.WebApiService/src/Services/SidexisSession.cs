@@ -605,7 +605,7 @@ namespace Evvovik.Melretra.SidexisPlugin.WebApiService.Services
             // than this session tracks.
             var id = SessionInfo.SessionId;
             bool allStored = SessionInfo.TotalStored == SessionInfo.TotalImages;
-            var latestImage = _acquisitionSession.GetImages(1, 0);
+            var latestImage = _acquisitionSession.GetImages(0, 0);
             // First check the interal state
             if (_acquisitionSession.IsReadingImage)
             {

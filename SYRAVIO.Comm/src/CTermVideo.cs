@@ -374,7 +374,7 @@ namespace SYRAVIO.Comm
             int i;
             lock (m_Lock)
             {
-                for (i = m_Col; i < m_ScreenRight; i++)
+                for (i = m_ScreenRight - 1; i >= m_Col; i--)
                     m_scr[m_Line, (i + 1)] = m_scr[m_Line, i];
                 m_scr[m_Line, m_Col] = m_VideoFillChar;
                 RefresScreen();

@@ -13,8 +13,10 @@ namespace SensorPlugin.Tests.Serial
             public override void RefresCursor() { }
         }
 
-        [Fact]
-        public void AnsiDeleteChar_RemovesCharactersAtTheCursor()
+        [Theory]
+        [InlineData(SuperCom.TANSIACTION.cfANSIDELCHAR, "ABEF  ")]
+        [InlineData(SuperCom.TANSIACTION.cfANSIINSCHAR, "AB  CDEF")]
+        public void AnsiDeleteAndInsertChar_ShiftTheRestOfTheRow(SuperCom.TANSIACTION action, string row)
         {
             var screen = new Screen { TermType = SuperCom.TTERMTYPE.TT_ANSI };
             screen.GotoXY(0, 1);
@@ -25,14 +27,14 @@ namespace SensorPlugin.Tests.Serial
             {
                 // The handler moves to X+1, Y+1: row 1, column 2 ('C').
                 Marshal.StructureToPtr(new SuperCom.TSCRPOS { X = 1, Y = 0 }, pos, false);
-                screen.OnTerminal(new OnTerminalEventArgs(0, (byte)SuperCom.TANSIACTION.cfANSIDELCHAR, 2, pos));
+                screen.OnTerminal(new OnTerminalEventArgs(0, (byte)action, 2, pos));
             }
             finally
             {
                 Marshal.FreeHGlobal(pos);
             }
 
-            Assert.StartsWith("ABEF  ", screen.ScreenString.Split(new[] { "\r\n" }, StringSplitOptions.None)[1]);
+            Assert.StartsWith(row, screen.ScreenString.Split(new[] { "\r\n" }, StringSplitOptions.None)[1]);
         }
     }
 }

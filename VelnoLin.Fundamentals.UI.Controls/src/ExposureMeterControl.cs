@@ -182,9 +182,10 @@ namespace VelnoLin.Fundamentals.UI.Controls
             if (!(sender is ExposureMeterControl editor))
                 return;
 
-            // A change of scaling alters the segment count, so the mask and the thumb position are
-            // rebuilt. The scaled bounds are refreshed so bindings follow.
+            // A change of scaling alters the segment count, so the mask, the segment colours and the
+            // thumb position are rebuilt. The scaled bounds are refreshed so bindings follow.
             editor.SetBackgroundMask();
+            editor.SetBackgroundBrush();
             editor.ArrangeThumb();
             editor.ScaledMinimum = editor.ScaleValue(editor.Minimum);
             editor.ScaledMaximum = editor.ScaleValue(editor.Maximum);

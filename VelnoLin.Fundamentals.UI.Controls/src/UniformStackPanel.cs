@@ -77,10 +77,11 @@ namespace VelnoLin.Fundamentals.UI.Controls
             if (this.ShowOnlyFullChild)
             {
                 // Drops the Hidden value set by the previous arrange, so every child is measured
-                // and placed again before it is judged.
+                // and placed again before it is judged. A value of the child's own, such as
+                // Collapsed, comes back.
                 foreach (UIElement element in Children)
                 {
-                    element.ClearValue(VisibilityProperty);
+                    element.InvalidateProperty(VisibilityProperty);
                 }
             }
 
@@ -165,9 +166,10 @@ namespace VelnoLin.Fundamentals.UI.Controls
                 foreach (FrameworkElement child in Children.OfType<FrameworkElement>())
                 {
                     var layoutRect = LayoutInformation.GetLayoutSlot(child);
-                    Visibility visibility = rectDesired.Contains(layoutRect) ? Visibility.Visible : Visibility.Hidden;
+                    Visibility visibility = child.Visibility == Visibility.Collapsed ? Visibility.Collapsed
+                        : rectDesired.Contains(layoutRect) ? Visibility.Visible : Visibility.Hidden;
                     // Hidden rather than Collapsed keeps the child's slot, so the other children
-                    // do not shift.
+                    // do not shift. A child collapsed by its owner stays collapsed.
                     child.SetCurrentValue(VisibilityProperty, visibility);
                     if (visibility == Visibility.Visible)
                     {
@@ -209,7 +211,7 @@ namespace VelnoLin.Fundamentals.UI.Controls
         [SuppressMessage("Microsoft.Usage", "CA1806:DoNotIgnoreMethodResults", MessageId = "System.Windows.DependencyObject.GetValue(System.Windows.DependencyProperty)", Justification = "Style Cop rules")]
         private static void ShowOnlyFullChildPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            // A change to true triggers a redraw; turning the option off clears the visibility
+            // A change to true triggers a redraw; turning the option off drops the visibility
             // set by arrange and requests a new layout.
             if ((bool)e.NewValue)
             {
@@ -220,7 +222,7 @@ namespace VelnoLin.Fundamentals.UI.Controls
                 var panel = (UniformStackPanel)(object)d;
                 foreach (UIElement element in panel.Children)
                 {
-                    element.ClearValue(VisibilityProperty);
+                    element.InvalidateProperty(VisibilityProperty);
                 }
 
                 panel.InvalidateMeasure();

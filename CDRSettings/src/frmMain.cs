@@ -430,6 +430,11 @@ namespace CDRSettings
 			{
 				//clear listview
 				listSettings.Items.Clear();
+				// After a failed reload there is no navigator, so the list stays empty.
+				if(m_xmlDocNavigator == null)
+				{
+					return;
+				}
 				// A parent node that exists only as a path prefix, e.g. "A" when only "A\B" is
 				// defined, has no matching element.
 				string strCategoryName = tn.FullPath;

@@ -194,6 +194,8 @@ namespace SensorPlugin.Tests.Settings
                 Click(fm, "menuEditDeleteKey");
                 Click(fm, "menuFileSaveFormatted");
                 Assert.Equal(broken, File.ReadAllText(file));
+                Select(fm, Cdr + @"\Directories");
+                Assert.Empty(Rows(fm));
             }, Yes, ok, Yes, ok, ok);
         }
 

@@ -53,6 +53,14 @@ namespace SensorPlugin.Tests.Settings
             return doc.DocumentElement.ChildNodes.Cast<XmlElement>().Select(c => c.GetAttribute("name")).ToArray();
         }
 
+        static bool FileLockIsFree(frmMain fm) => System.Threading.Tasks.Task.Run(() =>
+        {
+            var mutex = new Mutex(false, fm.XML_GLOBAL_MUTEX);
+            bool free = mutex.WaitOne(0);
+            if (free) mutex.ReleaseMutex();
+            return free;
+        }).Result;
+
         static Action<Form> Yes => f => f.DialogResult = DialogResult.Yes;
 
         static Action<Form> Edit(string name, string type, string value) => f =>
@@ -181,7 +189,7 @@ namespace SensorPlugin.Tests.Settings
         }
 
         [Fact]
-        public void FailedReload_BeforeADeleteOrSave_LeavesTheFileAsItIs()
+        public void FailedReloadOrSave_LeavesTheFileAsItIs()
         {
             const string broken = "<CDRSettings><category name=\"A\">";
             Action<Form> ok = f => f.DialogResult = DialogResult.OK;
@@ -196,7 +204,13 @@ namespace SensorPlugin.Tests.Settings
                 Assert.Equal(broken, File.ReadAllText(file));
                 Select(fm, Cdr + @"\Directories");
                 Assert.Empty(Rows(fm));
-            }, Yes, ok, Yes, ok, ok);
+
+                // A save that fails, here on a file another program holds open, is reported and frees the file lock.
+                File.WriteAllText(file, Sample);
+                using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    Click(fm, "menuFileSaveFormatted");
+                Assert.True(FileLockIsFree(fm));
+            }, Yes, ok, Yes, ok, ok, ok);
         }
 
         [Fact]
@@ -207,13 +221,7 @@ namespace SensorPlugin.Tests.Settings
                 Assert.Empty(Field<TreeView>(fm, "treeNodes").Nodes);
                 Assert.Equal("<CDRSettings><category name=\"A\">", File.ReadAllText(file));
                 // the file lock is free again for other threads and processes
-                Assert.True(System.Threading.Tasks.Task.Run(() =>
-                {
-                    var mutex = new Mutex(false, fm.XML_GLOBAL_MUTEX);
-                    bool free = mutex.WaitOne(0);
-                    if (free) mutex.ReleaseMutex();
-                    return free;
-                }).Result);
+                Assert.True(FileLockIsFree(fm));
             }, f => f.DialogResult = DialogResult.OK);
         }
     }

@@ -426,7 +426,7 @@ namespace SYRAVIO.Comm
         }
 
         /// <summary>
-        /// Shifts rows up but leaves the bottom row as it was; DoWriteStr then overwrites it.
+        /// Shifts rows up and blanks the bottom row, where DoWriteStr goes on writing.
         /// </summary>
         private void DoScroll()
         {
@@ -440,6 +440,8 @@ namespace SYRAVIO.Comm
                     for (j = m_ScreenLeft; j <= m_ScreenRight; j++)
                         m_scr[i, j] = m_scr[i + 1, j];
                 }
+                for (j = m_ScreenLeft; j <= m_ScreenRight; j++)
+                    m_scr[m_ScreenBottom, j] = m_VideoFillChar;
 
                 RefresScreen();
             }

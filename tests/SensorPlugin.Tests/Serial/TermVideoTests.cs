@@ -13,6 +13,18 @@ namespace SensorPlugin.Tests.Serial
             public override void RefresCursor() { }
         }
 
+        [Fact]
+        public void WritingPastTheBottomRow_ScrollsUp_AndGoesOnInABlankRow()
+        {
+            var screen = new Screen { Scroll = true };
+            screen.GotoXY(0, 24);
+            screen.WriteStr(new string('A', 80) + "BBBBB");
+
+            var rows = screen.ScreenString.Split(new[] { "\r\n" }, StringSplitOptions.None);
+            Assert.Equal(new string('A', 80), rows[23]);
+            Assert.Equal("BBBBB" + new string(' ', 75), rows[24]);
+        }
+
         [Theory]
         [InlineData(SuperCom.TANSIACTION.cfANSIDELCHAR, "ABEF  ")]
         [InlineData(SuperCom.TANSIACTION.cfANSIINSCHAR, "AB  CDEF")]

@@ -549,7 +549,7 @@ namespace WiFiConfigurationUtility
                             do
                             {
                                 networkLine = rawArray[++i];
-                                string[] parts = networkLine.Split('=');
+                                string[] parts = networkLine.Split(new[] { '=' }, 2);
                                 if (networkLine.StartsWith("}"))
                                 {
                                     WPASupplicantNetworks.Add(wpaNet);

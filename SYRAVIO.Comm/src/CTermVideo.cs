@@ -270,7 +270,7 @@ namespace SYRAVIO.Comm
                         x = m_ScreenLeft;
                         if (!bScroll)
                             break;
-                        DoScroll();
+                        ScrollUp();
                     }
                 }   
 
@@ -423,29 +423,6 @@ namespace SYRAVIO.Comm
             {
                 bScroll = value;
             }
-        }
-
-        /// <summary>
-        /// Shifts rows up and blanks the bottom row, where DoWriteStr goes on writing.
-        /// </summary>
-        private void DoScroll()
-        {
-            int i;
-            int j;
-
-            lock (m_Lock)
-            {
-                for (i = m_ScreenTop; i < m_ScreenBottom; i++)
-                {
-                    for (j = m_ScreenLeft; j <= m_ScreenRight; j++)
-                        m_scr[i, j] = m_scr[i + 1, j];
-                }
-                for (j = m_ScreenLeft; j <= m_ScreenRight; j++)
-                    m_scr[m_ScreenBottom, j] = m_VideoFillChar;
-
-                RefresScreen();
-            }
-            
         }
 
         // VT52

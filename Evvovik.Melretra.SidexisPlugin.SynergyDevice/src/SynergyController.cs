@@ -27,14 +27,13 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
             var device = _deviceManager.GetDevice(deviceId);
             if (device != null && device.DeviceStatus == DeviceStatus.Ready)
             {
-                device.DeviceStatus = DeviceStatus.Busy;
-
                 var diagnostics = device as IDiagnostics;
                 if (diagnostics == null)
                 {
-                    device.DeviceStatus = DeviceStatus.Ready;
                     return null;
                 }
+
+                device.DeviceStatus = DeviceStatus.Busy;
 
                 try
                 {
@@ -58,14 +57,13 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
             var device = _deviceManager.GetDevice(deviceId);
             if (device != null && device.DeviceStatus == DeviceStatus.Ready)
             {
-                device.DeviceStatus = DeviceStatus.Busy;
-
                 var diagnostics = device as IDiagnostics;
                 if (diagnostics == null)
                 {
-                    device.DeviceStatus = DeviceStatus.Ready;
                     return null;
                 }
+
+                device.DeviceStatus = DeviceStatus.Busy;
 
                 try
                 {
@@ -92,14 +90,13 @@ namespace Evvovik.Melretra.SidexisPlugin.SynergyDevice
             var device = _deviceManager.GetDevice(deviceId);
             if (device != null && device.DeviceStatus == DeviceStatus.Ready)
             {
-                device.DeviceStatus = DeviceStatus.Busy;
-
                 var diagnostics = device as IDiagnostics;
                 if (diagnostics == null)
                 {
-                    device.DeviceStatus = DeviceStatus.Ready;
                     return null;
                 }
+
+                device.DeviceStatus = DeviceStatus.Busy;
 
                 DiagnosticHealth health;
                 try

@@ -284,24 +284,23 @@ namespace CDRSettings
 					return false;
 				}
 
-				XmlTextWriter wr = null;
 				try
 				{
-					//use an XmlTextWriter to write the xml file with a pretty format
-					wr = new XmlTextWriter(strDestinationFilePath,null);
-					// Indentation is the only formatting change. The whole document is rewritten, so a
-					// save also pretty-prints a file that was compact.
-					wr.Formatting = Formatting.Indented;
-					// Writes the entire in-memory document, so callers must apply their change to
-					// m_xmlDocSettings before calling.
-					m_xmlDocSettings.Save(wr);
-					wr.Flush();
+					//use an XmlTextWriter to write the xml file with a pretty format; it is closed
+					//also when the save throws, e.g. for a read-only target or a document without a root
+					using(XmlTextWriter wr = new XmlTextWriter(strDestinationFilePath,null))
+					{
+						// Indentation is the only formatting change. The whole document is rewritten, so a
+						// save also pretty-prints a file that was compact.
+						wr.Formatting = Formatting.Indented;
+						// Writes the entire in-memory document, so callers must apply their change to
+						// m_xmlDocSettings before calling.
+						m_xmlDocSettings.Save(wr);
+						wr.Flush();
+					}
 				}
 				finally
 				{
-					// Also when the save throws, e.g. for a read-only target or a document without a root.
-					if(wr != null)
-						wr.Close();
 					// Released only after the writer is closed, so another process taking the mutex
 					// sees a complete file.
 					mut.ReleaseMutex();	//and release it as soon as possible

@@ -63,6 +63,8 @@ namespace SensorPlugin.Tests.Settings
 
         static Action<Form> Yes => f => f.DialogResult = DialogResult.Yes;
 
+        static Action<Form> Ok => f => f.DialogResult = DialogResult.OK;
+
         static Action<Form> Edit(string name, string type, string value) => f =>
         {
             var dlg = (frmEditSetting)f;
@@ -192,7 +194,6 @@ namespace SensorPlugin.Tests.Settings
         public void FailedReloadOrSave_LeavesTheFileAsItIs()
         {
             const string broken = "<CDRSettings><category name=\"A\">";
-            Action<Form> ok = f => f.DialogResult = DialogResult.OK;
             Run(Sample, fm =>
             {
                 Select(fm, Cdr + @"\Data");
@@ -210,7 +211,7 @@ namespace SensorPlugin.Tests.Settings
                 using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
                     Click(fm, "menuFileSaveFormatted");
                 Assert.True(FileLockIsFree(fm));
-            }, Yes, ok, Yes, ok, ok, ok);
+            }, Yes, Ok, Yes, Ok, Ok, Ok);
         }
 
         [Fact]
@@ -222,7 +223,7 @@ namespace SensorPlugin.Tests.Settings
                 Assert.Equal("<CDRSettings><category name=\"A\">", File.ReadAllText(file));
                 // the file lock is free again for other threads and processes
                 Assert.True(FileLockIsFree(fm));
-            }, f => f.DialogResult = DialogResult.OK);
+            }, Ok);
         }
     }
 }
